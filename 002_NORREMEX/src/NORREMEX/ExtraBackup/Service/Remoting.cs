@@ -1,0 +1,48 @@
+using System;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Remoting;
+using System.Data.SqlServerCe;
+using NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapters;
+using NORREMEX.ExtraBackup.Service.DataBase.TasksDataBaseDataSetTableAdapters;
+using NORREMEX.ExtraBackup.Common;
+using NORREMEX.ExtraBackup.Service.Tasks;
+
+namespace NORREMEX.ExtraBackup.Service
+{
+    public class Remoting
+    {
+
+        public static void OpenChannel()
+        {
+            Console.WriteLine("Starting server!!!");
+
+            BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
+            provider.TypeFilterLevel = TypeFilterLevel.Full;
+
+            Common.Channels.RegisterChannel("ExtraBackupService");
+            RemotingConfiguration.RegisterWellKnownServiceType(
+                typeof(ExtraBackUpService),
+                "ExtraBackupService",
+                WellKnownObjectMode.Singleton);
+
+            Console.WriteLine("Started server");
+
+        }
+
+        public static void SendTask(long taskID)
+        {
+            IpcClientChannel ipcChannel = new IpcClientChannel();
+            ChannelServices.RegisterChannel(ipcChannel, false);
+            ExtraBackUpService remoteHelloWorld =
+            (ExtraBackUpService)Activator.GetObject(
+// Type of object to create.
+                typeof(NORREMEX.ExtraBackup.Service.ExtraBackUpService),
+            "ipc://ExtraBackupService/ExtraBackupService");
+
+            remoteHelloWorld.ExecuteTask(taskID);
+
+        }
+    }
+}
