@@ -11,11 +11,12 @@ namespace NORREMEX.ExtraBackup.Common
             Hashtable properties = new Hashtable();
             properties.Add("name", name);
             properties.Add("portName", name);
-            properties.Add("typeFilterLevel", "Full");
+            BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+            serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
             IpcChannel result = new IpcChannel(
                 properties,
-                new BinaryClientFormatterSinkProvider(properties, null),
-                new BinaryServerFormatterSinkProvider(properties, null));
+                new BinaryClientFormatterSinkProvider(),
+                serverProvider);
             ChannelServices.RegisterChannel(result);
             return result;
         }

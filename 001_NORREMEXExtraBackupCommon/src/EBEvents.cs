@@ -48,6 +48,20 @@ namespace NORREMEX.ExtraBackup.Common
         Information = 42,
 
         Email_Sending = 50,
-        
+        Exception_AlertEventSendEmail = 51,
+        OnEmail_Sent = 52,
+
+        Task_CompitedWithFails = 60,
+        Task_Triggered = 61,
+        ConnectFail = 62,
+        WrongLoginPassword = 63,
+        FileLocked = 64,
+        FTP_Retry = 65,
+        Upload_Retry = 66,
+        Download_Retry = 67,
+        ErrorCopyBackupNotFound = 68,
+        MissingBackup = 69,
+        FailToRestoreFile = 70,
+        RestoreAccesToBackup = 71,
     }
 }

@@ -14,6 +14,11 @@ namespace NORREMEX.ExtraBackup.Common
         Information,
         Warnings,
         Error,
-        Operations
+        Operations,
+        Message,
+        Begin,
+        Positive,
+        Exception,
+        Failure
     }
 }

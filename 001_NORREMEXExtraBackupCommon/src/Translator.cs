@@ -256,7 +256,7 @@ namespace NORREMEX.ExtraBackup.Common
             if (NameFile == Constant.Settings_LNGDef)
                 return;
 
-            string FilePatch = AppDomain.CurrentDomain.BaseDirectory + NameFile + ".lng";
+            string FilePatch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NameFile + ".lng");
 
             if (!File.Exists(FilePatch))
                 return;
@@ -270,7 +270,7 @@ namespace NORREMEX.ExtraBackup.Common
                     if (!s1.Trim().StartsWith("["))
                     {
                         string[] s2 = s1.Split(new char[] { '=' });
-                        NewTranslations[s2[0].Trim()] = s2[1];
+                        NewTranslations[s2[0].Trim()] = s2[1].Trim();
                     }
                 }
                 catch
