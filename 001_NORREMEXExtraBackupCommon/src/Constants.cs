@@ -151,5 +151,17 @@ namespace NORREMEX.ExtraBackup.Common
         public string addFilter_SizeKB = "KB";
         [Translatable]
         public string addFilter_SizeMB = "MB";
+        [Translatable]
+        public string Task_Added_To_Queue = "The task was added to the queue.";
+        [Translatable]
+        public string Task_Removed_From_Queue = "The task was removed from the queue.";
+        [Translatable]
+        public string Task_Started = "The task started.";
+        [Translatable]
+        public string Task_Completed = "The task completed.";
+        [Translatable]
+        public string Task_Completed_With_Fails = "The task completed with errors.";
+        [Translatable]
+        public string Task_Aborted = "The task was stopped.";
     }
 }

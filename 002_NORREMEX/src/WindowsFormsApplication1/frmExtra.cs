@@ -1,8 +1,5 @@
 using NORREMEX.ExtraBackup.Common;
 using NORREMEX.ExtraBackup.Service;
-using NORREMEX.ExtraBackup.Service.BroadcastSockets;
-using NORREMEX.ExtraBackup.Service.Ftp;
-using NORREMEX.ExtraBackup.Service.PipeManager;
 using NORREMEX.ExtraBackup.Service.Properties;
 using NORREMEX.ExtraBackup.Service.Tasks;
 using System;
@@ -235,7 +232,7 @@ namespace WindowsFormsApplication1
             NotifyInfo info = sender as NotifyInfo;
             if (info != null)
             {
-                if (info.Event == EBEvents.Task_Start)
+                if (info.Event == EBEvents.Task_Started)
                 {
                     LogHistory.Clear();
                     Animation = true;
@@ -251,7 +248,7 @@ namespace WindowsFormsApplication1
                 }
                 // Completion is checked after the progress text is set, so the tooltip ends as
                 // plain "ExtraBackup".
-                if (info.Event == EBEvents.Task_Complited||info.Event==EBEvents.Task_CompitedWithFails)
+                if (info.Event == EBEvents.Task_Completed||info.Event==EBEvents.Task_CompitedWithFails)
                 {
                     Animation = false;
                     notifyEB.Text = "ExtraBackup";
@@ -274,7 +271,7 @@ namespace WindowsFormsApplication1
                             case EventType.Error:
                                 _tt = ToolTipIcon.Error;
                                 break;
-                            case EventType.Warning:
+                            case EventType.Warnings:
                                 _tt = ToolTipIcon.Warning;
                                 break;
                             default:
@@ -318,7 +315,7 @@ namespace WindowsFormsApplication1
                                     
                                     // A start alert carries no detailed log. Other alerts list
                                     // every entry since the last start, the current one included.
-                                    if (info.Event != EBEvents.Task_Start)
+                                    if (info.Event != EBEvents.Task_Started)
                                     {
                                         body += System.Environment.NewLine + "Detailed log:";
                                         foreach (var item in LogHistory)

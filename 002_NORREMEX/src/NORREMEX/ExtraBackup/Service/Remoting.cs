@@ -3,9 +3,7 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting;
-using System.Data.SqlServerCe;
 using NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapters;
-using NORREMEX.ExtraBackup.Service.DataBase.TasksDataBaseDataSetTableAdapters;
 using NORREMEX.ExtraBackup.Common;
 using NORREMEX.ExtraBackup.Service.Tasks;
 

@@ -192,7 +192,7 @@ namespace NORREMEX.ExtraBackup.Service
                             {
                                 TaskID = TaskID,
                                 IsRestore = true,
-                                Event = EBEvents.Task_Unziping_Progress,
+                                Event = EBEvents.Task_Unzipping_Progress,
                                 Type = EventType.Positive,
                                 Message = string.Format(Translator.Constant.Task_Unzipping_Progress, sovern_done.ToString("0.00")),
                                 StateComplited = sovern_done

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using NORREMEX.ExtraBackup.Common;
-using NORREMEX.ExtraBackup.Common.Translator;
+using static NORREMEX.ExtraBackup.Common.Translator;
 using NORREMEX.ExtraBackup.Service.DataBase;
 
 namespace NORREMEX.ExtraBackup.Service.Tasks
@@ -100,7 +100,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             OutPut.Write(new NotifyInfo()
             {
                 TaskID = Task.TaskID,
-                Event = EBEvents.SourceSizeProgress,
+                Event = EBEvents.Task_Generating_Filelist,
                 Type = EventType.Message,
                 IsRestore = false,
                 Message = Constant.Task_Generating_Filelist,
@@ -137,7 +137,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             OutPut.Write(new NotifyInfo()
             {
                 TaskID = Task.TaskID,
-                Event = EBEvents.CheckingFile,
+                Event = EBEvents.Task_Check_Backups_Identity,
                 Type = EventType.Message,
                 IsRestore = false,
                 Message = Constant.Task_Checking_Backups_Identity
@@ -155,7 +155,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             OutPut.Write(new NotifyInfo()
             {
                 TaskID = Task.TaskID,
-                Event = EBEvents.Message,
+                Event = EBEvents.Information,
                 Type = EventType.Message,
                 IsRestore = false,
                 Message = string.Format(Constant.Task_Generating_Filelist_Started, total_files.ToString(), total_directories.ToString())
@@ -173,7 +173,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             OutPut.Write(new NotifyInfo()
             {
                 TaskID = Task.TaskID,
-                Event = EBEvents.Message,
+                Event = EBEvents.Information,
                 Type = EventType.Message,
                 IsRestore = false,
                 Message = string.Format(Constant.Task_Generating_Filelist_Completed, Task.Files.Count)
@@ -187,7 +187,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 {
                     IsRestore = false,
                     TaskID = Task.TaskID,
-                    Event = EBEvents.Message,
+                    Event = EBEvents.Information,
                     Type = EventType.Message,
                     Message = Constant.Task_Real_Nothing_To_Do
                 });
@@ -219,7 +219,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             OutPut.Write(new NotifyInfo()
             {
                 TaskID = Task.TaskID,
-                Event = EBEvents.SourceSizeProgress,
+                Event = EBEvents.Task_Generating_Filelist,
                 Type = EventType.Message,
                 IsRestore = false,
                 Message = string.Format(Constant.Task_Real_Stats, total_files.ToString(), total_directories.ToString())
@@ -238,7 +238,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     OutPut.Write(new NotifyInfo()
                         {
                             TaskID = Task.TaskID,
-                            Event = EBEvents.WritingDatabase,
+                            Event = EBEvents.Task_Writing_Database,
                             Type = EventType.Message,
                             IsRestore = false,
                             Message = string.Format(Constant.Task_Writing_Data_Database, new object[] {})
@@ -281,7 +281,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
         public static void SetOverwriteStatus(OverwriteResponse response)
         {
             newZipfileName = response.NewZipFileName;
-            UnzipStatus = response.Status;
+            UnzipStatus = (UnZipWaitStatus)response.Status;
         }
 
         /// <summary>
@@ -290,9 +290,9 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
         /// <param name="responce"><see cref="NORREMEX.ExtraBackup.Common.NotFoundResponce"/></param>
         public static void SetNotFoundStatus(NotFoundResponce responce)
         {
-            // The new name is kept only for NewFileEnter; any other answer clears it, so a stale
+            // The new name is kept only for NewName; any other answer clears it, so a stale
             // name from an earlier prompt cannot be reused.
-            if (responce.Status == NotFoundStatus.NewFileEnter)
+            if (responce.Status == NotFoundStatus.NewName)
             {
                 newBackupFileName = responce.NewFileName;
             }
@@ -300,7 +300,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             {
                 newBackupFileName = string.Empty;
             }
-            FileNotFoundStatus = responce.Status;
+            FileNotFoundStatus = (NotFoundWaitStatus)responce.Status;
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 {
                     var inf = new NotifyInfo()
                     {
-                        Event = EBEvents.SourceSizeProgress,
+                        Event = EBEvents.Task_Generating_Filelist,
                         IsRestore = false,
                         Message = string.Format(Constant.Task_Generating_Filelist_Percent, curProgress.ToString("0.00")),
                         TaskID = taskID,
@@ -433,7 +433,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 var inf = new NotifyInfo()
                 {
                     TaskID = Task.TaskID,
-                    Event = EBEvents.CompressionProcress,
+                    Event = EBEvents.Task_Zipping,
                     Type = EventType.Message,
                     Message = Constant.Task_Zipping
                 };
@@ -479,7 +479,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     var complNotification = new NotifyInfo()
                     {
                         TaskID = Task.TaskID,
-                        Event = EBEvents.CompressionComplited,
+                        Event = EBEvents.Task_Zipping_Complete,
                         Type = EventType.Message,
                         Message = string.Format(Constant.Task_Zipping_Complete, (sizeZipped / 1000).ToString("N", provider)),
                     };

@@ -6,7 +6,7 @@ using NORREMEX.ExtraBackup.Common;
 using System.IO;
 using System.Threading;
 using NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapters;
-using NORREMEX.ExtraBackup.Common.Translator;
+using static NORREMEX.ExtraBackup.Common.Translator;
 using Ionic.Zip;
 
 namespace  NORREMEX.ExtraBackup.Service.Tasks
@@ -41,7 +41,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     try
                     {
 
-                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.BackUp_ConnectTryEstablish, Message = Constant.Connection_Try_Establish });
+                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Try_Connection_Established, Message = Constant.Connection_Try_Establish });
 
                         using (ftp = PrepareFtpClient())
                         {
@@ -66,7 +66,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
 
                                 if (proc - lastproc > 1)
                                 {
-                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Uploading_Complited, Message = String.Format(Constant.Task_Copy_Uploading_Progress, proc.ToString("0.00")), StateComplited = (double)proc });
+                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Copy, Message = String.Format(Constant.Task_Copy_Uploading_Progress, proc.ToString("0.00")), StateComplited = (double)proc });
                                     lastproc = proc;
                                 }
                             };
@@ -78,8 +78,8 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 ftp.ChangeWorkingDirectory(Task.Settings.Task_destinationFTPPath);
                             }
                          
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Connection_Established, Message = Constant.Connection_Established });
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Uploading, Type = Common.EventType.Begin, Message = String.Format(Constant.Task_Copy_Uploading) });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Connection_Established, Message = Constant.Connection_Established });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Copy_Start, Type = Common.EventType.Begin, Message = String.Format(Constant.Task_Copy_Uploading) });
                             ftp.UploadFile(tmpZip, curFileName);
                             if (ftp != null)
                                 ftp.Close();
@@ -135,7 +135,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.FileLocked, Type = Common.EventType.Error, Message = String.Format(Constant.Error_File_Locked) });
                             }
 
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Upload_Retry, Type = Common.EventType.Warning, Message = String.Format(Constant.Error_Upload_Retry, (RetriesLeft - i).ToString()) });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Upload_Retry, Type = Common.EventType.Warnings, Message = String.Format(Constant.Error_Upload_Retry, (RetriesLeft - i).ToString()) });
                             
                             Wait(Task.Settings.Task_destinationFTPAdvProxiPause);
                         }
@@ -154,7 +154,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     throw new Exception("DONT_LOG_EXCEPTION");
                 }
 
-                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.UploadingComlete, Message = Constant.Task_Copy_Upload_Complete });
+                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Copy_Completed, Message = Constant.Task_Copy_Upload_Complete });
                 return true;
             }
             catch (Exception ex)
@@ -185,7 +185,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     FTPConnection ftp = null;
                     try
                     {
-                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.BackUp_ConnectTryEstablish, Message = Constant.Connection_Try_Establish });
+                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Try_Connection_Established, Message = Constant.Connection_Try_Establish });
                      
                         using (ftp = PrepareFtpClient())
                         {
@@ -208,7 +208,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 if (proc - lastproc > 0.5M)
                                 {
                                     // Обновляем только если есть разница в 0.5% 
-                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Downloading_Complited, Message = String.Format(Constant.Task_Copy_Downloading_Progress, proc.ToString("0.00")), StateComplited = (double)proc });
+                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Copy, Message = String.Format(Constant.Task_Copy_Downloading_Progress, proc.ToString("0.00")), StateComplited = (double)proc });
                                     lastproc = proc;
                                 }
                             };
@@ -234,8 +234,8 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
 
                             allSize = ftp.GetFileInfos(SourceFile)[0].Size;
 
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Connection_Established, Message = Constant.Connection_Established });
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Downloading, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Copy_Downloading, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Connection_Established, Message = Constant.Connection_Established });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Copy_Start, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Copy_Downloading, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
                             ftp.DownloadFile(tmpZip, SourceFile);
                             if (ftp != null)
                                 ftp.Close();
@@ -247,7 +247,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     {
                         if (ex.Message.Contains("code=530"))
                         {
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.WrongLoginPassword, Type = Common.EventType.Warning, Message = Constant.Error_WrongLoginPassword });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.WrongLoginPassword, Type = Common.EventType.Warnings, Message = Constant.Error_WrongLoginPassword });
                             RestoreWorker.FTPWaitNewAuth = true;
                             ExtraBackUpService.FireFTPPassword(Task.Settings.Task_destinationFTPAddr);
                             if (RestoreWorker.FTPNewAuth_status)
@@ -280,7 +280,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.FileLocked, Type = Common.EventType.Error, Message = String.Format(Constant.Error_File_Locked) });
                             }
 
-                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Download_Retry, Type = Common.EventType.Warning, Message = String.Format(Constant.Error_Download_Retry, (RetriesLeft - i).ToString()) });
+                            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Download_Retry, Type = Common.EventType.Warnings, Message = String.Format(Constant.Error_Download_Retry, (RetriesLeft - i).ToString()) });
                             Wait(Task.Settings.Task_destinationFTPAdvProxiPause);
                         }
                     }
@@ -298,13 +298,13 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     throw new Exception("DONT_LOG_EXCEPTION");
                 }
 
-                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.DownloadingComlete, Message = string.Format(Constant.Task_Copy_Download_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Copy_Completed, Message = string.Format(Constant.Task_Copy_Download_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
 
                 Task.SettingsRestore.ZipFileName = tmpZip;
-                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.BackUp_Unzipping, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Unzipping, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Unzipping, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Unzipping, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
                 Unzip(Task.SettingsRestore);
  
-                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.BackUp_UnzippingComplete, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Unzipping_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Unzipping_Complete, Type = Common.EventType.Begin, Message = string.Format(Constant.Task_Unzipping_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
 
                 return true;
             }
@@ -345,7 +345,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
         }
         void LogErrorAndWait(string ftpServer,int RetriesLeft)
         {
-            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.FTP_Retry, Type = Common.EventType.Warning, Message = String.Format(Constant.Error_Connection_Retry, ftpServer, RetriesLeft.ToString()) });
+            OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.FTP_Retry, Type = Common.EventType.Warnings, Message = String.Format(Constant.Error_Connection_Retry, ftpServer, RetriesLeft.ToString()) });
 
             Wait(Task.Settings.Task_destinationFTPAdvProxiPause);
         }
@@ -380,7 +380,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     FTPConnection ftp = null;
                     try
                     {
-                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.BackUp_ConnectTryEstablish, Message = Constant.Connection_Try_Establish });
+                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Try_Connection_Established, Message = Constant.Connection_Try_Establish });
                         using (ftp = PrepareFtpClient())
                         {
                             retryGuess = false;
@@ -388,7 +388,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                             if (!ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
                             {
                                 result = false;
-                                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warning, Message = String.Format(Constant.Task_BI_File_Not_Found, Task.Settings.Task_destinationFTPPath) });
+                                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warnings, Message = String.Format(Constant.Task_BI_File_Not_Found, Task.Settings.Task_destinationFTPPath) });
                                 return result;
                             }
 
@@ -400,7 +400,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 {
                                     backup_da.UpdateDeleted(true, id);
                                     result = false;
-                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warning, Message = String.Format(Constant.Task_BI_File_Not_Found, filesList[id]) });
+                                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warnings, Message = String.Format(Constant.Task_BI_File_Not_Found, filesList[id]) });
                                 }
 
 
@@ -454,7 +454,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.FileLocked, Type = Common.EventType.Error, Message = String.Format(Constant.Error_File_Locked) });
                             }
 
-                                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Upload_Retry, Type = Common.EventType.Warning, Message = String.Format(Constant.Error_Upload_Retry, (RetriesLeft - i).ToString()) });
+                                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Upload_Retry, Type = Common.EventType.Warnings, Message = String.Format(Constant.Error_Upload_Retry, (RetriesLeft - i).ToString()) });
                                 Wait(Task.Settings.Task_destinationFTPAdvProxiPause);
                         }
                     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using NORREMEX.ExtraBackup.Common;
 using System.IO;
 using NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapters;
-using NORREMEX.ExtraBackup.Common.Translator;
+using static NORREMEX.ExtraBackup.Common.Translator;
 using Ionic.Zip;
 
 namespace NORREMEX.ExtraBackup.Service.Tasks
@@ -50,12 +50,12 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             try
             {
 
-                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.BackUp_Unzipping, Message = string.Format(Constant.Task_Unzipping, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Unzipping, Message = string.Format(Constant.Task_Unzipping, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
                 bool UnzipResult = Unzip(Task.SettingsRestore);
 
                 if (UnzipResult)
                 {
-                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.BackUp_UnzippingComplete, Message = string.Format(Constant.Task_Unzipping_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
+                    OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Unzipping_Complete, Message = string.Format(Constant.Task_Unzipping_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
                     return true;
                 }
                 else
@@ -92,7 +92,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     {
                         backup_da.UpdateDeleted(true, id);
                         result = false;
-                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warning, Message = String.Format(Constant.Task_BI_File_Not_Found, filesList[id]) });
+                        OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warnings, Message = String.Format(Constant.Task_BI_File_Not_Found, filesList[id]) });
                     }
             }
 

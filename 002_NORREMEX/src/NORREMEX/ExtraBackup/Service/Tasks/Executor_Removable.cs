@@ -27,7 +27,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 Common.Task  taskData = Task.Settings;
                 taskData.Load(Task.TaskID);
                 
-                Common.Task taskDataDetails = GetTaskByID(Task.TaskID);
+                TaskWork taskDataDetails = GetTaskByID(Task.TaskID);
 
                 var targetDrive = string.Empty;
 
@@ -123,7 +123,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 {
                     TaskID = Task.TaskID,
                     IsRestore = true,
-                    Event = EBEvents.Task_Unziping_Start,
+                    Event = EBEvents.Task_Unzipping,
                     Type = EventType.Positive,
                     Message = string.Format(Translator.Constant.Task_Unzipping, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString())
                 });
@@ -138,7 +138,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     {
                         TaskID = Task.TaskID,
                         IsRestore = true,
-                        Event = EBEvents.Task_Unziping_Complete,
+                        Event = EBEvents.Task_Unzipping_Complete,
                         Type = EventType.Positive,
                         Message = string.Format(Translator.Constant.Task_Unzipping_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString())
                     });

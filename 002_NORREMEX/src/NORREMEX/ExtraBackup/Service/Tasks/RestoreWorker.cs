@@ -150,7 +150,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             {
                 switch (_options.Destination)
                 {
-                    case RestoreDestination.OriginalSourceLocation:     //Get the original directory Archive Extract location
+                    case RestoreDestination.Original:     //Get the original directory Archive Extract location
                         // Restores into the folder the file was backed up from, e.g. C:\Data for
                         // C:\Data\a.txt.
                         Directory = Path.GetDirectoryName(file.FileName);
