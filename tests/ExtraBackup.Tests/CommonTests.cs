@@ -31,6 +31,7 @@ namespace ExtraBackup.Tests
                 Settings.pLanguage = "Empty";
                 Translator.LoadTranslationFromFile();
                 Settings.pLanguage = "English (Default)";
+                Settings.settingsKey.Flush();
             }
         }
 
@@ -54,6 +55,7 @@ namespace ExtraBackup.Tests
 
             Settings.pLoad = false;
             Settings.Save();
+            Settings.settingsKey.Flush();
             Assert.False(Settings.Load());
         }
 

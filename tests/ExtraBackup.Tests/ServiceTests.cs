@@ -24,7 +24,7 @@ namespace ExtraBackup.Tests
             bool isRestore;
             Assert.Equal(0, fixture.Service.GetExecutingTask(out isRestore));
             Assert.False(fixture.Process.HasExited);
-            Assert.DoesNotContain("Exception", fixture.Output);
+            Assert.True(!fixture.Output.Contains("Exception"), fixture.Output);
 
             using (var form = new WindowsFormsApplication1.frmExtra())
             {

@@ -47,6 +47,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
 
         public static void AddTask(long id, bool isRestore)
         {
+            Write(id, isRestore, EBEvents.Task_Add_To_Queue, EventType.Information, Translator.Constant.Task_Added_To_Queue);
             lock (sync)
             {
                 queue.Add(new TaskInfo() { TaskID = id, IsRestore = isRestore });
@@ -58,7 +59,6 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 }
                 Monitor.Pulse(sync);
             }
-            Write(id, isRestore, EBEvents.Task_Add_To_Queue, EventType.Information, Translator.Constant.Task_Added_To_Queue);
         }
 
         public static void RemoveTaskFromQueue(long id)
@@ -126,9 +126,9 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
         {
             TaskInfo info = (TaskInfo)state;
             bool success = false;
-            Write(info.TaskID, info.IsRestore, EBEvents.Task_Started, EventType.Begin, Translator.Constant.Task_Started);
             try
             {
+                Write(info.TaskID, info.IsRestore, EBEvents.Task_Started, EventType.Begin, Translator.Constant.Task_Started);
                 if (info.IsRestore)
                 {
                     success = new RestoreWorker(restoreOptionsDict[info.TaskID]).Restore(info.TaskID);
