@@ -14,14 +14,21 @@ namespace ExtraBackup.Tests
     {
         public const string User = "eb";
         public const string Password = "secret";
-        public readonly int Port = FreePort();
-        public readonly string Root = TestRegistry.NewFolder();
+        public readonly int Port;
+        public readonly string Root;
         private readonly Process process;
 
         public FtpServer()
+            : this(FreePort(), TestRegistry.NewFolder(), Password)
         {
+        }
+
+        public FtpServer(int port, string root, string password)
+        {
+            Port = port;
+            Root = root;
             process = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u {1} -P {2} -w -d \"{3}\"", Port, User, Password, Root))
+                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u {1} -P {2} -w -d \"{3}\"", Port, User, password, Root))
             {
                 UseShellExecute = false,
                 RedirectStandardError = true,
@@ -57,6 +64,7 @@ namespace ExtraBackup.Tests
         {
             if (!process.HasExited)
                 process.Kill();
+            process.WaitForExit();
         }
     }
 }

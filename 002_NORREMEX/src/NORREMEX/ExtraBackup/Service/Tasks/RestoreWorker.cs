@@ -160,8 +160,9 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                         if (_options.KeepFullPath)
                         {
                             string path = Path.GetDirectoryName(file.FileName);
-                            //Remove the : after the drive letter so Path.Combine would work
-                            path = path.Replace(@":\", @"\").Replace(@"\",@"\");
+                            //Remove the : after the drive letter and the leading separator, so that
+                            //Path.Combine keeps the destination folder also for a rooted path like /home/...
+                            path = path.Replace(@":\", @"\").TrimStart('\\', '/');
                             Directory = Path.Combine(Directory, path);
                         }
                         break;
