@@ -20,12 +20,22 @@ namespace ExtraBackup.Tests
 
     /// <summary>
     /// The test assembly run as a program: "echo NAME" opens the channel NAME with
-    /// Channels.RegisterChannel and serves ProcessEcho until its input closes.
+    /// Channels.RegisterChannel and serves ProcessEcho until its input closes. Copied as
+    /// ExtraBackup.exe it plays the interface program that the tray menu starts, noting each start
+    /// with its arguments in ExtraBackup.started beside it.
     /// </summary>
     public static class Program
     {
+        public const string Started = "ExtraBackup.started";
+
         public static int Main(string[] args)
         {
+            string exe = typeof(Program).Assembly.Location;
+            if (System.IO.Path.GetFileName(exe) == "ExtraBackup.exe")
+            {
+                System.IO.File.AppendAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(exe), Started), string.Join(" ", args) + "\n");
+                return 0;
+            }
             if (args.Length == 2 && args[0] == "echo")
             {
                 Channels.RegisterChannel(args[1]);

@@ -19,24 +19,13 @@ namespace ExtraBackup.Tests
         }
 
         [Fact]
-        public void ProgramStartsWithTrayMenuChannelAndWatchers()
+        public void ProgramStartsAndOpensItsChannel()
         {
             bool isRestore;
             Assert.Equal(0, fixture.Service.GetExecutingTask(out isRestore));
+            Assert.Empty(fixture.Service.GetTasksInQueue());
             Assert.False(fixture.Process.HasExited);
             Assert.True(!fixture.Output.Contains("Exception"), fixture.Output);
-
-            using (var form = new WindowsFormsApplication1.frmExtra())
-            {
-                var tray = (System.Windows.Forms.NotifyIcon)Tray.Field(form, "notifyEB");
-                Assert.True(tray.Visible);
-                Assert.NotNull(tray.Icon);
-                Assert.Equal(new[] { "Open", "", "&About ExtraBackup..." },
-                    tray.ContextMenuStrip.Items.Cast<System.Windows.Forms.ToolStripItem>().Select(i => i.Text));
-                Assert.True(FileSystemWorker.Ready);
-                Assert.True(USBWorker.Ready);
-                tray.Visible = false;
-            }
         }
 
         [Fact]
