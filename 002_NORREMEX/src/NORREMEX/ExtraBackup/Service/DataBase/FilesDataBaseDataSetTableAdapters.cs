@@ -53,6 +53,26 @@ namespace NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapter
             }
         }
 
+        /// <summary>
+        /// Adds a row to the table for each row the query returns.
+        /// </summary>
+        protected int Fill<TRow>(FilesDataBaseDataSet.DataTable<TRow> table, Func<SqliteDataReader, TRow> read, string sql, params object[] parameters)
+        {
+            if (ClearBeforeFill)
+                table.Rows.Clear();
+            int count = 0;
+            using (SqliteCommand command = Command(sql, parameters))
+            using (SqliteDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    table.Rows.Add(read(reader));
+                    count++;
+                }
+            }
+            return count;
+        }
+
         public void Dispose()
         {
             Connection.Dispose();
@@ -105,28 +125,16 @@ namespace NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapter
 
         private int Fill(FilesDataBaseDataSet.BackUpFilesDataTable table, string sql, params object[] parameters)
         {
-            if (ClearBeforeFill)
-                table.Rows.Clear();
-            int count = 0;
-            using (SqliteCommand command = Command(sql, parameters))
-            using (SqliteDataReader reader = command.ExecuteReader())
+            return Fill(table, reader => new FilesDataBaseDataSet.BackUpFilesRow()
             {
-                while (reader.Read())
-                {
-                    table.Rows.Add(new FilesDataBaseDataSet.BackUpFilesRow()
-                    {
-                        ID = reader.GetInt64(0),
-                        Name = reader.GetString(1),
-                        TaskID = reader.GetInt64(2),
-                        Settings = reader.IsDBNull(3) ? string.Empty : reader.GetString(3),
-                        Settings2 = reader.IsDBNull(4) ? string.Empty : reader.GetString(4),
-                        DateCreated = new DateTime(reader.GetInt64(5)),
-                        IsDeleted = reader.GetInt64(6) != 0
-                    });
-                    count++;
-                }
-            }
-            return count;
+                ID = reader.GetInt64(0),
+                Name = reader.GetString(1),
+                TaskID = reader.GetInt64(2),
+                Settings = reader.IsDBNull(3) ? string.Empty : reader.GetString(3),
+                Settings2 = reader.IsDBNull(4) ? string.Empty : reader.GetString(4),
+                DateCreated = new DateTime(reader.GetInt64(5)),
+                IsDeleted = reader.GetInt64(6) != 0
+            }, sql, parameters);
         }
     }
 
@@ -166,27 +174,15 @@ namespace NORREMEX.ExtraBackup.Service.DataBase.FilesDataBaseDataSetTableAdapter
 
         private int Fill(FilesDataBaseDataSet.FilesDataTable table, string sql, params object[] parameters)
         {
-            if (ClearBeforeFill)
-                table.Rows.Clear();
-            int count = 0;
-            using (SqliteCommand command = Command(sql, parameters))
-            using (SqliteDataReader reader = command.ExecuteReader())
+            return Fill(table, reader => new FilesDataBaseDataSet.FilesRow()
             {
-                while (reader.Read())
-                {
-                    table.Rows.Add(new FilesDataBaseDataSet.FilesRow()
-                    {
-                        ID = reader.GetInt64(0),
-                        FileName = reader.GetString(1),
-                        TaskID = reader.GetInt64(2),
-                        BackUpFileID = reader.GetInt64(3),
-                        FileSize = reader.GetInt64(4),
-                        DateModify = reader.GetInt64(5)
-                    });
-                    count++;
-                }
-            }
-            return count;
+                ID = reader.GetInt64(0),
+                FileName = reader.GetString(1),
+                TaskID = reader.GetInt64(2),
+                BackUpFileID = reader.GetInt64(3),
+                FileSize = reader.GetInt64(4),
+                DateModify = reader.GetInt64(5)
+            }, sql, parameters);
         }
     }
 }
