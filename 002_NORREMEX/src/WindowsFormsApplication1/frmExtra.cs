@@ -224,7 +224,7 @@ namespace WindowsFormsApplication1
         public List<NotifyInfo> LogHistory { get; set; }
 
         /// <summary>
-        /// Task_Start clears the history, so the history always begins with the latest start event.
+        /// Task_Started clears the history, so the history always begins with the latest start event.
         /// The e-mail's detailed log is built from it.
         /// </summary>
         void OutPut_LogMessage(object sender, EventArgs e)
