@@ -90,8 +90,15 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             }
         }
 
+        /// <summary>
+        /// Drops the queued ones first, so that none of them starts when the running one stops.
+        /// </summary>
         public static void StopTasks(List<long> ids)
         {
+            foreach (long id in ids)
+            {
+                RemoveTaskFromQueue(id);
+            }
             foreach (long id in ids)
             {
                 StopTask(id);
