@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.Win32;
 using NORREMEX.ExtraBackup.Common;
 using Xunit;
 
@@ -215,6 +216,10 @@ namespace ExtraBackup.Tests
             File.WriteAllText(a, "secret text");
             string archives;
             long id = HardDriveTask(src, out archives, "TaskCompressPassword", "pa55");
+            // Settings longer than 3000 characters are stored in two parts, which the restore joins.
+            using (RegistryKey key = Settings.masterKey.OpenSubKey(@"Tasks\" + id, true))
+                for (int i = 0; i < 5; i++)
+                    TestRegistry.WriteFilter(key, i, "filter_type", "folder", "filter_enabled", "False", "folder_text", new string('x', 400));
             BackUp(id);
             string dest = TestRegistry.NewFolder();
 
