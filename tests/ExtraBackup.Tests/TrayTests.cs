@@ -63,11 +63,21 @@ namespace ExtraBackup.Tests
             tray.Icon.BalloonTipShown += shown;
             try
             {
-                Write(EBEvents.Information, EventType.Information, "no alert set");
-                Assert.Equal(0, balloons);
-
-                Write(EBEvents.Error, EventType.Error, "it failed");
+                // The form's window belongs to this thread, which pumps its messages while the
+                // alert is written from another one, as the worker does.
+                Assert.NotEqual(IntPtr.Zero, tray.Form.Handle);
+                Assert.False(tray.Form.InvokeRequired);
+                var worker = new Thread(() =>
+                {
+                    Write(EBEvents.Information, EventType.Information, "no alert set");
+                    Write(EBEvents.Error, EventType.Error, "it failed");
+                });
+                worker.Start();
+                while (!worker.Join(10))
+                    Application.DoEvents();
                 Assert.Equal(1, balloons);
+                // The balloon's window is made on the form's thread, whose message loop paints and closes it.
+                Assert.False(Assert.Single(Application.OpenForms.Cast<Form>()).InvokeRequired);
                 var player = (SoundPlayer)typeof(MySoundPlayer).GetField("player", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
                 Assert.Equal(wav, player.SoundLocation);
             }

@@ -280,7 +280,10 @@ namespace WindowsFormsApplication1
                         }
                         //balloom
                         if (AES.ShowBalloon)
-                            notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt);
+                            if (this.InvokeRequired)
+                                this.Invoke((MethodInvoker)delegate { notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt); });
+                            else
+                                notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt);
 
 
                         //sound
