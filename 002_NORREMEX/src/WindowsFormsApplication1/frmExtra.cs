@@ -229,6 +229,13 @@ namespace WindowsFormsApplication1
         /// </summary>
         void OutPut_LogMessage(object sender, EventArgs e)
         {
+            // Messages arrive from the task threads; the tray icon, its tooltip and its balloon are
+            // only touched on the form's thread.
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new EventHandler(OutPut_LogMessage), sender, e);
+                return;
+            }
             NotifyInfo info = sender as NotifyInfo;
             if (info != null)
             {
@@ -280,10 +287,7 @@ namespace WindowsFormsApplication1
                         }
                         //balloom
                         if (AES.ShowBalloon)
-                            if (this.InvokeRequired)
-                                this.Invoke((MethodInvoker)delegate { notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt); });
-                            else
-                                notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt);
+                            notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt);
 
 
                         //sound

@@ -16,12 +16,20 @@ namespace NORREMEX.ExtraBackup.Service
 
         public static void Write(NotifyInfo info)
         {
-            EventHandler handler = LogMessage;
-            if (handler != null)
+            // Delivered in a finally block, which StopTask's thread abort waits for: a remoting
+            // call cut short leaves its connection to the interface broken for the next messages.
+            try
             {
-                handler(info, EventArgs.Empty);
             }
-            ExtraBackUpService.FireEvent(info);
+            finally
+            {
+                EventHandler handler = LogMessage;
+                if (handler != null)
+                {
+                    handler(info, EventArgs.Empty);
+                }
+                ExtraBackUpService.FireEvent(info);
+            }
         }
     }
 }

@@ -15,6 +15,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
         private static readonly object sync = new object();
         private static readonly List<TaskInfo> queue = new List<TaskInfo>();
         private static Thread runner;
+        private static TaskInfo stopped;
 
         /// <summary>
         /// Restore options by task ID, set by CreateRestoreTask before the restore is queued.
@@ -82,6 +83,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             TaskInfo current = CurrentTask;
             if (current != null && current.TaskID == id)
             {
+                stopped = current;
                 current.ThreadWork.Abort();
             }
             else
@@ -119,19 +121,33 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     info = queue[0];
                     queue.RemoveAt(0);
                     info.DateStart = DateTime.Now;
-                    info.ThreadWork = new Thread(Execute);
-                    info.ThreadWork.IsBackground = true;
                     CurrentTask = info;
                 }
-                info.ThreadWork.Start(info);
+                bool success = false;
+                info.ThreadWork = new Thread(() => success = Execute(info));
+                info.ThreadWork.IsBackground = true;
+                info.ThreadWork.Start();
                 info.ThreadWork.Join();
+                // The end is reported here, not by the task's thread: under Mono the abort can land
+                // anywhere in it, even in a catch block or while it writes, and its messages are lost.
+                if (stopped == info)
+                {
+                    Write(info.TaskID, info.IsRestore, EBEvents.Task_Aborted, EventType.Warnings, Translator.Constant.Task_Aborted);
+                }
+                if (success)
+                {
+                    Write(info.TaskID, info.IsRestore, EBEvents.Task_Completed, EventType.Positive, Translator.Constant.Task_Completed);
+                }
+                else
+                {
+                    Write(info.TaskID, info.IsRestore, EBEvents.Task_CompitedWithFails, EventType.Failure, Translator.Constant.Task_Completed_With_Fails);
+                }
                 CurrentTask = null;
             }
         }
 
-        private static void Execute(object state)
+        private static bool Execute(TaskInfo info)
         {
-            TaskInfo info = (TaskInfo)state;
             bool success = false;
             try
             {
@@ -149,7 +165,6 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             catch (ThreadAbortException)
             {
                 Thread.ResetAbort();
-                Write(info.TaskID, info.IsRestore, EBEvents.Task_Aborted, EventType.Warnings, Translator.Constant.Task_Aborted);
             }
             catch (Exception ex)
             {
@@ -166,14 +181,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     });
                 }
             }
-            if (success)
-            {
-                Write(info.TaskID, info.IsRestore, EBEvents.Task_Completed, EventType.Positive, Translator.Constant.Task_Completed);
-            }
-            else
-            {
-                Write(info.TaskID, info.IsRestore, EBEvents.Task_CompitedWithFails, EventType.Failure, Translator.Constant.Task_Completed_With_Fails);
-            }
+            return success;
         }
 
         private static void Write(long id, bool isRestore, EBEvents ev, EventType type, string message)
