@@ -55,6 +55,12 @@ namespace NORREMEX.ExtraBackup.Common
         public string DR_VolumeLetter = string.Empty;
         public string DR_DestinationFolder = string.Empty;
 
+        /// <summary>
+        /// Under Mono, a key closed on one thread can make another thread's reads of the same key
+        /// return their defaults, so only one thread at a time has a task's key open.
+        /// </summary>
+        private static readonly object KeyLock = new object();
+
         private static RegistryKey OpenTaskKey(long id)
         {
             return Settings.masterKey.OpenSubKey(@"Tasks\" + id.ToString(), true);
@@ -65,6 +71,7 @@ namespace NORREMEX.ExtraBackup.Common
         /// </summary>
         public bool Load(long id)
         {
+            lock (KeyLock)
             using (RegistryKey key = OpenTaskKey(id))
             {
                 if (key == null)
@@ -183,6 +190,7 @@ namespace NORREMEX.ExtraBackup.Common
 
         private void SetValue(string name, object value)
         {
+            lock (KeyLock)
             using (RegistryKey key = OpenTaskKey(ID))
             {
                 if (key != null)

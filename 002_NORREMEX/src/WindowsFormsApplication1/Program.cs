@@ -28,12 +28,14 @@ namespace WindowsFormsApplication1
                     return;
 
                 Translator.LoadTranslationFromFile();
-                Remoting.OpenChannel();
 
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 frmExtra form = new frmExtra();
                 Translator.TranslateForm(form);
+                // The channel opens once the form has started the watchers, so no caller
+                // reaches the program before then.
+                Remoting.OpenChannel();
                 Application.Run(form);
             }
         }

@@ -30,7 +30,8 @@ namespace WindowsFormsApplication1
 
         /// <summary>
         /// IDs of tasks waiting out their delay. A later change event for the same task is ignored
-        /// until the worker completes.
+        /// until the worker completes. The watcher raises its events on several threads at once,
+        /// so the list and the cache are only used under a lock on this list.
         /// </summary>
         List<long> TaskIDs = new List<long>();
         List<WatherTask> watherTasks = new List<WatherTask>();
@@ -70,6 +71,7 @@ namespace WindowsFormsApplication1
             FileSystemEventArgs args = e as FileSystemEventArgs;
             var _changedTasks = TaskService.GetFileSystemWatcherTasks();
             if (args != null)
+                lock (TaskIDs)
                 foreach (Task item in _changedTasks)
                     if (!TaskIDs.Contains(item.ID))
                     {
@@ -170,7 +172,8 @@ namespace WindowsFormsApplication1
             Worker.AddTask(_TaskID);
             // The ID is removed only after the task is queued, so the next change can trigger it
             // again.
-            TaskIDs.Remove(_TaskID);
+            lock (TaskIDs)
+                TaskIDs.Remove(_TaskID);
         }
 
         /// <summary>
