@@ -11,6 +11,10 @@ namespace NORREMEX.ExtraBackup.Common
             Hashtable properties = new Hashtable();
             properties.Add("name", name);
             properties.Add("portName", name);
+            // Only processes of the user who opens the channel may connect. The server side
+            // still reads every type (TypeFilterLevel.Full), since the callbacks' delegates and
+            // sinks travel in the messages.
+            properties.Add("authorizedGroup", System.Security.Principal.WindowsIdentity.GetCurrent().Name);
             BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
             serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
             IpcChannel result = new IpcChannel(

@@ -117,6 +117,8 @@ namespace NORREMEX.ExtraBackup.Common
                 //Launch a thread for each path
                 sch = new Thread(new ParameterizedThreadStart(GetFileSystemChange));
                 sch.Priority = ThreadPriority.Lowest;
+                // A watching thread does not keep the program running when it ends.
+                sch.IsBackground = true;
                 sch.Start(path);
                 //Add the thread to the prototype record
                 r.TaskThreads.Add(sch);
@@ -145,7 +147,9 @@ namespace NORREMEX.ExtraBackup.Common
             Watcher.Renamed += new RenamedEventHandler(OnRenamed);
             Watcher.IncludeSubdirectories = true;
             Watcher.EnableRaisingEvents = true;
-            while (true) Thread.Sleep(100);
+            // The thread is aborted when its task changes; the watcher then stops with it.
+            try { while (true) Thread.Sleep(100); }
+            finally { Watcher.Dispose(); }
         }
         private static void OnRenamed(object source, RenamedEventArgs e)
         {

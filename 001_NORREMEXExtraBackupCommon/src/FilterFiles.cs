@@ -36,8 +36,8 @@ private bool fFile(string mynode,Filter filter)
         {
             return !excludefile;
         }
-        // Each ';'-separated mask is matched only by the text after its first dot. For example,
-        // "*.txt;*.doc" matches any name containing ".txt" or ".doc", including "a.txt.bak".
+        // Each ';'-separated mask is matched only by its text from its first dot on, at the end of
+        // the name. For example, "*.txt;*.doc" matches "a.txt" and "b.doc" but not "a.txt.bak".
         string[] array_task_Extensions = filter.file_masked_text.ToLower().Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
         if (array_task_Extensions.Length > 0)
         {
@@ -46,9 +46,8 @@ private bool fFile(string mynode,Filter filter)
                 string[] array_file_Extensions = strExtension.Split('.');
                 if (array_file_Extensions.Length > 1)
                 {
-                    // This is a substring test, not an ending test, so ".doc" also matches
-                    // ".docx".
-                    if (myname.Contains( "."+array_file_Extensions[1]))
+                    // This is an ending test, so ".doc" does not match ".docx".
+                    if (myname.EndsWith(strExtension.Substring(strExtension.IndexOf('.'))))
                     {
                         return !excludefile;
                     }
@@ -60,8 +59,9 @@ private bool fFile(string mynode,Filter filter)
 }
 
 /// <summary>
-/// Returns true for a folder that matches. With folder_empty set, only a folder with no files and
-/// no subfolders matches. A folder that cannot be listed counts as not matching.
+/// Like fFile, returns the negation of excludefile for a folder that matches and excludefile
+/// otherwise. With folder_empty set, only a folder with no files and no subfolders matches. A
+/// folder that cannot be listed counts as not matching.
 /// </summary>
 private bool fFolder(string mynode, Filter filter)
 {
@@ -71,10 +71,10 @@ private bool fFolder(string mynode, Filter filter)
         {
             if (Directory.GetDirectories(mynode).Length + Directory.GetFiles(mynode).Length == 0)
             {
-                return true;
+                return !excludefile;
             }
         }
-        catch { return false; }
+        catch { return excludefile; }
         
     }
     else
@@ -83,11 +83,11 @@ private bool fFolder(string mynode, Filter filter)
         // match as well.
         if (mynode.ToLower().Contains(filter.folder_text.ToLower()) == true)
         {
-            return true;
+            return !excludefile;
         }
         
     }
-    return false;
+    return excludefile;
 }
 
 /// <summary>
@@ -156,10 +156,18 @@ private bool fDateTime(string mynode, Filter filter)
     return excludefile;
 }
 
+/// <summary>
+/// A path whose attributes cannot be read, such as a missing file, does not match.
+/// </summary>
 private bool fAttribute(string mynode, Filter filter)
 {
-    FileInfo fi = new FileInfo(mynode);
-    FileAttributes attribute = fi.Attributes;
+    FileAttributes attribute;
+    try
+    {
+        FileInfo fi = new FileInfo(mynode);
+        attribute = fi.Attributes;
+    }
+    catch { return excludefile; }
     // A flag is tested by looking for its name in the flags' string form. A file whose attributes
     // are exactly Normal always takes the match result, whatever flags are selected.
     if ((filter.attributes_Archive == true && attribute.ToString().Contains(FileAttributes.Archive.ToString()) == true)
@@ -180,11 +188,14 @@ private bool fAttribute(string mynode, Filter filter)
 
 /// <summary>
 /// A KBytes size is multiplied by 1024 and an MBytes size by 1024*1024. For example, 5 MBytes gives
-/// 5242880 bytes. Low means smaller, Medium means exactly equal, and Heigh means larger.
+/// 5242880 bytes. Low means smaller, Medium means exactly equal, and Heigh means larger. A path
+/// whose size cannot be read, such as a missing file, does not match.
 /// </summary>
 private bool fSize(string mynode, Filter filter)
 {
-    long lsize = new System.IO.FileInfo(mynode).Length;
+    long lsize;
+    try { lsize = new System.IO.FileInfo(mynode).Length; }
+    catch { return excludefile; }
     long lfilterVolume = filter.size_size;
     if (filter.size_type == Filter.size_Type.KBytes) lfilterVolume = lfilterVolume * 1024;
     if (filter.size_type == Filter.size_Type.MBytes) lfilterVolume = lfilterVolume * 1024 * 1024;
@@ -209,9 +220,10 @@ private bool fSize(string mynode, Filter filter)
 
         /// <summary>
         /// Runs the enabled filters in order and returns true when the path is to be skipped.
-        /// excludefile is reset here and shared with the f* helpers. A filter whose include flag
-        /// equals the current excludefile state is skipped. The loop stops at the first result of
-        /// true.
+        /// excludefile is reset here and shared with the f* helpers. A filter that cannot change
+        /// the current state is skipped: an include filter while the path is kept, an exclude
+        /// filter while it is excluded. So a later include filter takes back a path that an
+        /// earlier exclude filter dropped.
         /// </summary>
         private bool includeFile(string f, Task task,bool isFile)
         {
@@ -253,10 +265,6 @@ private bool fSize(string mynode, Filter filter)
                     if (filter.filter_type == Filter.filter_Type.size)
                     excludefile = fSize(f, filter);
                 }
-                if(excludefile == true)
-                {
-                    break;
-                }
 
             }
             return excludefile;
@@ -273,9 +281,9 @@ private bool fSize(string mynode, Filter filter)
             // _size is not reset here, so repeated calls on the same instance add to the earlier
             // total.
             FileList = new List<string>();
-            // An entry that is not an existing folder is treated as a file, including an entry
-            // left empty by a trailing ';'.
-            string[] array_src = task.TaskSourceList.Split(';');
+            // An entry that is not an existing folder is treated as a file. An entry left empty
+            // by a trailing ';' is no path and is passed over.
+            string[] array_src = task.TaskSourceList.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string path in array_src)
             {
                 if (Directory.Exists(path))
@@ -310,7 +318,7 @@ private bool fSize(string mynode, Filter filter)
         public List<string> excludePath(Task task)
         {
             FileList = new List<string>();
-            string[] array_src = task.TaskSourceList.Split(';');
+            string[] array_src = task.TaskSourceList.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string path in array_src)
             {
                 if (Directory.Exists(path))

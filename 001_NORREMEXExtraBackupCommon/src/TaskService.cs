@@ -28,6 +28,7 @@ namespace NORREMEX.ExtraBackup.Common
                     tasks.Add(t);
                 }
             }
+            key.Close();
             return tasks;
         }
 
@@ -49,6 +50,7 @@ namespace NORREMEX.ExtraBackup.Common
                     tasks.Add(t);
                 }
             }
+            key.Close();
             return tasks;
         }
 

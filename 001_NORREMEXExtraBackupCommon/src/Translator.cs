@@ -269,7 +269,7 @@ namespace NORREMEX.ExtraBackup.Common
                 {
                     if (!s1.Trim().StartsWith("["))
                     {
-                        string[] s2 = s1.Split(new char[] { '=' });
+                        string[] s2 = s1.Split(new char[] { '=' }, 2);
                         NewTranslations[s2[0].Trim()] = s2[1].Trim();
                     }
                 }

@@ -444,8 +444,8 @@ namespace NORREMEX.ExtraBackup.Common {
 
 		/// <summary>
 		/// Links each USB disk drive to its partitions and their logical disks to get drive
-		/// letters; a disk with several volumes adds the same MyDiskInfo once per volume, and the
-		/// last letter found wins.
+		/// letters; a disk with several volumes gives one MyDiskInfo for each volume, each with its
+		/// own letter and the disk's PNP device ID.
 		/// </summary>
 		static private List<MyDiskInfo> GetDevicesInfo() {
 
@@ -457,8 +457,6 @@ namespace NORREMEX.ExtraBackup.Common {
 			foreach( ManagementObject @object in
 				new ManagementObjectSearcher( "select * from Win32_DiskDrive where InterfaceType='USB'" ).Get() ) {
 
-				MyDiskInfo myDiskInfo = new MyDiskInfo();
-
 				foreach( ManagementObject partition in
 					new
 						ManagementObjectSearcher( "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + @object[ "DeviceID" ] +
@@ -467,6 +465,8 @@ namespace NORREMEX.ExtraBackup.Common {
 						new
 							ManagementObjectSearcher( "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition[ "DeviceID" ] +
 													  "'} WHERE AssocClass = Win32_LogicalDiskToPartition" ).Get() ) {
+
+						MyDiskInfo myDiskInfo = new MyDiskInfo();
 
 						// Name of a logical disk is like "E:"; only the letter is kept.
 						myDiskInfo.Letter = logicalDisk[ "Name" ].ToString()[ 0 ].ToString();

@@ -20,7 +20,8 @@ namespace ExtraBackup.Tests
 
     /// <summary>
     /// The test assembly run as a program: "echo NAME" opens the channel NAME with
-    /// Channels.RegisterChannel and serves ProcessEcho until its input closes. Copied as
+    /// Channels.RegisterChannel and serves ProcessEcho until its input closes; "watch ID" starts
+    /// watching the task's sources with FileSystemWorker and ends. Copied as
     /// ExtraBackup.exe it plays the interface program that the tray menu starts, noting each start
     /// with its arguments in ExtraBackup.started beside it.
     /// </summary>
@@ -42,6 +43,12 @@ namespace ExtraBackup.Tests
                 RemotingConfiguration.RegisterWellKnownServiceType(typeof(ProcessEcho), "echo", WellKnownObjectMode.Singleton);
                 Console.WriteLine("ready");
                 Console.In.ReadToEnd();
+                return 0;
+            }
+            if (args.Length == 2 && args[0] == "watch")
+            {
+                FileSystemWorker.ChangeTaskWather(long.Parse(args[1]));
+                Console.WriteLine("watching");
                 return 0;
             }
             return 1;

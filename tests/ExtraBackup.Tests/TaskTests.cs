@@ -28,8 +28,8 @@ namespace ExtraBackup.Tests
                 "Task_destination", "FTP", "Task_destinationFTPPort", 2121, "CheckBackup", "True",
                 "Task_destinationFTPAddr", "127.0.0.1", "DR_VolumeLabel", "USB"))
             {
-                // Include filters are only read while a path is excluded, and the first exclusion
-                // ends the scan, so these keep what the exclude filters keep.
+                // Include filters are only read while a path is excluded, and these come before
+                // the exclude filters, so they keep what the exclude filters keep.
                 TestRegistry.WriteFilter(key, 0, "filter_type", "file", "file_masked_text", "*.doc");
                 TestRegistry.WriteFilter(key, 1, "filter_type", "folder", "folder_text", "nowhere");
                 TestRegistry.WriteFilter(key, 2, "filter_type", "dateTime", "datetime_type", "days", "datetime_count_unit", 1);
@@ -73,6 +73,27 @@ namespace ExtraBackup.Tests
             Assert.Equal(new List<string> { src, other }, task.GetPaths());
 
             Assert.False(new Task().Load(999999));
+        }
+
+        [Fact]
+        public void FiltersTakeBackInOrderMatchNameEndingsAndPassOverUnreadablePaths()
+        {
+            string src = TestRegistry.NewFolder();
+            string bigDoc = TestRegistry.WriteFile(src, "big.doc", 3000);
+            TestRegistry.WriteFile(src, "big.docx", 3000);
+            TestRegistry.WriteFile(src, "c.txt", 10);
+            string bak = TestRegistry.WriteFile(src, "c.txt.bak", 10);
+            // A trailing ';' and a missing file, with a size filter.
+            Task task = new Task() { TaskSourceList = src + ";" + Path.Combine(src, "gone.bin") + ";" };
+            task.Filters.Add(new Filter() { filter_include = false, file_masked_text = "*.txt" });
+            task.Filters.Add(new Filter() { filter_include = false, filter_type = Filter.filter_Type.size, size_variant = Filter.size_Variant.Heigh,
+                size_size = 2, size_type = Filter.size_Type.KBytes });
+            // A later include filter takes back what an earlier exclude filter dropped.
+            task.Filters.Add(new Filter() { file_masked_text = "*.doc" });
+
+            var files = NORREMEX.ExtraBackup.Service.Tasks.TaskWork.CreateInstance(task, 1).Files.Select(f => f.Name).ToList();
+            files.Sort();
+            Assert.Equal(new List<string> { bigDoc, bak }, files);
         }
 
         [Fact]

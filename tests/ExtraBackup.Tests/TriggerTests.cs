@@ -74,6 +74,26 @@ namespace ExtraBackup.Tests
         }
 
         [Fact]
+        public void WatchingSourcesDoesNotKeepTheProgramRunning()
+        {
+            long id = ServiceFixture.NewTaskID();
+            TestRegistry.WriteTask(id, "TaskSourceList", TestRegistry.NewFolder(), "CheckFileSystemWatcher", "True").Dispose();
+            var start = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" watch " + id)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (Process process = Process.Start(start))
+            {
+                Assert.Equal("watching", process.StandardOutput.ReadLine());
+                bool ended = process.WaitForExit(20000);
+                if (!ended)
+                    process.Kill();
+                Assert.True(ended);
+            }
+        }
+
+        [Fact]
         public void AlertEmailCarriesTheDetailedLogAndReportsItsSending()
         {
             int port = FtpServer.FreePort();
