@@ -170,6 +170,25 @@ namespace ExtraBackup.Tests
             Restore(id, RestoreDestination.Custom, dest, true, files);
             Assert.Empty(asked);
             Assert.All(names, n => Assert.Equal("backup " + n, read(n)));
+
+            // A damaged entry fails to extract and leaves the file it was to replace as it was.
+            string zip = Directory.GetFiles(archives).Single();
+            byte[] bytes = File.ReadAllBytes(zip);
+            for (int at = 0; ; )
+            {
+                int nameLength = BitConverter.ToUInt16(bytes, at + 26), extraLength = BitConverter.ToUInt16(bytes, at + 28);
+                if (System.Text.Encoding.UTF8.GetString(bytes, at + 30, nameLength).EndsWith("f1.txt"))
+                {
+                    bytes[at + 30 + nameLength + extraLength] ^= 0xFF;
+                    break;
+                }
+                at += 30 + nameLength + extraLength + BitConverter.ToInt32(bytes, at + 18);
+            }
+            File.WriteAllBytes(zip, bytes);
+            reset();
+            Assert.Contains(Restore(id, RestoreDestination.Custom, dest, true, files), m => m.Event == EBEvents.FailToRestoreFile);
+            Assert.Equal("local", read("f1.txt"));
+            Assert.Equal("backup f2.txt", read("f2.txt"));
         }
 
         [Fact]
@@ -186,9 +205,12 @@ namespace ExtraBackup.Tests
             string dest = TestRegistry.NewFolder();
             var asked = new List<NotFoundRequest>();
             var answer = new NotFoundResponce();
+            var newNames = new Queue<string>();
             fixture.Sink.NotFound = request =>
             {
                 asked.Add(request);
+                if (newNames.Count > 0)
+                    answer.NewFileName = newNames.Dequeue();
                 fixture.Service.SetNotFoundResponse(answer);
             };
 
@@ -199,12 +221,15 @@ namespace ExtraBackup.Tests
             Restore(id, RestoreDestination.Custom, dest, false, file);
             Assert.Empty(Directory.GetFiles(dest));
 
+            // A new place that is missing too is asked for again.
             answer.Status = NotFoundStatus.NewName;
-            answer.NewFileName = moved;
+            newNames.Enqueue(moved + ".gone");
+            newNames.Enqueue(moved);
             messages = Restore(id, RestoreDestination.Custom, dest, false, file);
             Assert.Equal(EBEvents.Task_Completed, messages.Last().Event);
             Assert.Equal(new[] { Path.Combine(dest, "a.txt") }, Directory.GetFiles(dest));
-            Assert.Equal(3, asked.Count);
+            Assert.Equal(4, asked.Count);
+            Assert.Equal(moved + ".gone", asked[3].FileName);
             Assert.All(asked, r => Assert.Equal(id, r.TaskID));
         }
 

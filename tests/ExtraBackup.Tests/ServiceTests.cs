@@ -70,6 +70,14 @@ namespace ExtraBackup.Tests
 
             Assert.Equal(EBEvents.Task_Completed, fixture.Sink.WaitForEnd(id).Last().Event);
             Assert.Single(Directory.GetFiles(dest));
+
+            // Sent twice from one process, the task runs twice.
+            int from = fixture.Sink.For(id).Count;
+            NORREMEX.ExtraBackup.Service.Remoting.SendTask(id);
+            NORREMEX.ExtraBackup.Service.Remoting.SendTask(id);
+            var first = fixture.Sink.WaitForEnd(id, from);
+            int next = from + first.FindIndex(m => m.Event == EBEvents.Task_Completed) + 1;
+            Assert.Equal(EBEvents.Task_Completed, fixture.Sink.WaitForEnd(id, next).Last().Event);
         }
     }
 }

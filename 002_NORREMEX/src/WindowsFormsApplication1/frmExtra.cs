@@ -119,11 +119,12 @@ namespace WindowsFormsApplication1
 
                             foreach (string source1 in sourcesFiles)
                             {
-                                // Matching is by substring on lowercased paths, so changes in
-                                // subfolders also match. For example, source C:\Data\a.txt gives
-                                // "c:\data", which is contained in "c:\data\sub" for a change to
-                                // C:\Data\Sub\b.txt.
-                                string key1 = new System.IO.FileInfo(source1).DirectoryName.ToLower();
+                                // Matching is by substring on lowercased paths that end in a
+                                // separator, so changes in subfolders also match but a sibling
+                                // folder such as C:\Data2 does not. For example, source
+                                // C:\Data\a.txt gives "c:\data\", which is contained in
+                                // "c:\data\sub\" for a change to C:\Data\Sub\b.txt.
+                                string key1 = new System.IO.FileInfo(source1).DirectoryName.ToLower().TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
                                 string key2 = args.FullPath.ToLower();
 
                                 // For an existing file, only its folder is compared. A deleted
@@ -131,7 +132,7 @@ namespace WindowsFormsApplication1
                                 if (System.IO.File.Exists(args.FullPath))
                                 {
                                     if (
-                                        new System.IO.FileInfo(key2).DirectoryName.Contains(key1)
+                                        (new System.IO.FileInfo(key2).DirectoryName + System.IO.Path.DirectorySeparatorChar).Contains(key1)
                                        )
                                     {
                                         _flag = true;
@@ -140,7 +141,7 @@ namespace WindowsFormsApplication1
                                 }
                                 else
                                 {
-                                    if (key2.Contains(key1))
+                                    if ((key2 + System.IO.Path.DirectorySeparatorChar).Contains(key1))
                                     {
                                         _flag = true;
                                         break;
@@ -342,7 +343,7 @@ namespace WindowsFormsApplication1
                                     // Delivery outcome is reported from cli_SendCompleted. Only
                                     // errors thrown while building or starting the send reach the
                                     // catch below.
-                                    cli.SendAsync(mail, null);
+                                    cli.SendAsync(mail, mail);
                                 }
                             }
                             catch (Exception ex)
@@ -361,6 +362,9 @@ namespace WindowsFormsApplication1
         /// </summary>
         void cli_SendCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            // The send has ended, so the message and the client are released.
+            ((MailMessage)e.UserState).Dispose();
+            ((SmtpClient)sender).Dispose();
             if (e.Error != null)
                 ExtraBackUpService.FireEvent(
                                 new NotifyInfo() { ExceptionDescription = e.Error.ToString(), Message = string.Format(Translator.Constant.Email_Sent_Error, e.Error.ToString()), DateCreated = DateTime.Now, Type = EventType.Error, Event = EBEvents.Exception_AlertEventSendEmail });

@@ -32,7 +32,9 @@ namespace NORREMEX.ExtraBackup.Service
         public static void SendTask(long taskID)
         {
             IpcClientChannel ipcChannel = new IpcClientChannel();
-            ChannelServices.RegisterChannel(ipcChannel, false);
+            // A second call in the same process uses the channel the first one registered.
+            if (ChannelServices.GetChannel(ipcChannel.ChannelName) == null)
+                ChannelServices.RegisterChannel(ipcChannel, false);
             ExtraBackUpService remoteHelloWorld =
             (ExtraBackUpService)Activator.GetObject(
 // Type of object to create.

@@ -225,16 +225,30 @@ namespace NORREMEX.ExtraBackup.Service
                         else
                             newFileNameTarget = newFileName;
 
-                        // FileMode.Create overwrites any existing file of the same name.
-                        using (FileStream fs = new FileStream(Path.Combine(DestinationFolder, newFileNameTarget), FileMode.Create))
+                        // The entry is extracted into a temporary file, which then replaces any
+                        // existing file of the same name; a failed extraction leaves that file as
+                        // it was.
+                        string target = Path.Combine(DestinationFolder, newFileNameTarget);
+                        string temp = Path.GetTempFileName();
+                        try
                         {
-                            if (!string.IsNullOrEmpty(password))
+                            using (FileStream fs = new FileStream(temp, FileMode.Create))
                             {
-                                zip.Encryption = EncryptionAlgorithm.WinZipAes256;
-                                entry.ExtractWithPassword(fs, password);
+                                if (!string.IsNullOrEmpty(password))
+                                {
+                                    zip.Encryption = EncryptionAlgorithm.WinZipAes256;
+                                    entry.ExtractWithPassword(fs, password);
+                                }
+                                else
+                                    entry.Extract(fs);
                             }
-                            else
-                                entry.Extract(fs);
+                            using (FileStream from = File.OpenRead(temp))
+                            using (FileStream fs = new FileStream(target, FileMode.Create))
+                                from.CopyTo(fs);
+                        }
+                        finally
+                        {
+                            File.Delete(temp);
                         }
                     }
                 }

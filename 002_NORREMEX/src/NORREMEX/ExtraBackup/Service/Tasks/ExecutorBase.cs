@@ -536,8 +536,8 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
 
             bool success = true;
 
-            // success doubles as the loop flag: it turns false once the archive exists or a new
-            // name was chosen, and the loop then rechecks the new name before leaving.
+            // success doubles as the loop flag: it turns false once the archive exists; a new name
+            // is checked on the next pass.
             while (success)
             {
                 if (FileNotFoundStatus == NotFoundWaitStatus.Cancel)
@@ -603,7 +603,6 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                             // The replacement name is checked on the next pass, so a wrong name
                             // raises the prompt again.
                             toUnzip = newBackupFileName;
-                            success = false;
                             continue;
                         case NotFoundWaitStatus.Cancel:
                             return false;
@@ -653,7 +652,9 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                             if (UnzipStatus == UnZipWaitStatus.SkipAll)
                             {
                                 // With SkipAll, existing files are skipped silently while files
-                                // not yet present are still extracted below.
+                                // not yet present are still extracted below. Skipped files still
+                                // advance the restored byte count.
+                                RestoreWorker.currentBytes += file.FileSize;
                                 continue;
                             }
                             var fileNotification = new NotifyInfo()

@@ -61,7 +61,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 if (proc == 100)
                                     hundredSend = true;
 
-                                if(e.ByteCount>allSize)
+                                if(e.ByteCount>=allSize)
                                     fileupload=true;
 
                                 if (proc - lastproc > 1)
@@ -214,7 +214,8 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                             };
 
                             //Проверяем существует ли папка назначения, Иначе выходим
-                            if (!ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
+                            // An empty path is the server's root, where the backup put the archive.
+                            if (!String.IsNullOrEmpty(Task.Settings.Task_destinationFTPPath) && !ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
                             {
                                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Error, Message = String.Format(Constant.Error_Backup_Not_Found, SourceFile) });
                                 return false;
@@ -222,7 +223,8 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                             }
 
                             // Определяем местоположение
-                            ftp.ChangeWorkingDirectory(Task.Settings.Task_destinationFTPPath);
+                            if (!String.IsNullOrEmpty(Task.Settings.Task_destinationFTPPath))
+                                ftp.ChangeWorkingDirectory(Task.Settings.Task_destinationFTPPath);
 
 
                             // Проверяем существование резерва
@@ -385,14 +387,15 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         {
                             retryGuess = false;
 
-                            if (!ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
+                            if (!String.IsNullOrEmpty(Task.Settings.Task_destinationFTPPath) && !ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
                             {
                                 result = false;
                                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = false, Event = Common.EBEvents.ErrorCopyBackupNotFound, Type = Common.EventType.Warnings, Message = String.Format(Constant.Task_BI_File_Not_Found, Task.Settings.Task_destinationFTPPath) });
                                 return result;
                             }
 
-                            ftp.ChangeWorkingDirectory(Task.Settings.Task_destinationFTPPath);
+                            if (!String.IsNullOrEmpty(Task.Settings.Task_destinationFTPPath))
+                                ftp.ChangeWorkingDirectory(Task.Settings.Task_destinationFTPPath);
 
 
                             foreach (long id in filesList.Keys)
@@ -461,7 +464,8 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                 }
             }
 
-            return result;
+            // Every try failed, so nothing was checked.
+            return false;
         }
     }
 }

@@ -81,7 +81,8 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     throw ex;
                 }
                               
-                string directory = string.Empty;
+                // Without a destination folder the archive goes to the root of the drive.
+                string directory = targetDrive + @":\";
 
                 if (taskData.DR_DestinationFolder != string.Empty)
                 {
