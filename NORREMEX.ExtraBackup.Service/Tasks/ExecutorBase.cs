@@ -587,7 +587,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                             // The interface process holds this named mutex; if it can be created
                             // here, no interface is running to answer the prompt, so the restore
                             // is cancelled instead of waiting forever.
-                            System.Threading.Mutex mutex = new System.Threading.Mutex(false, "NORREMEX ExtraBackup Interface", out tocreate);
+                            System.Threading.Mutex mutex = new System.Threading.Mutex(false, ConstantsSystem.MUTEX_INTERFACE, out tocreate);
                             mutex.Close();
                             if (tocreate)
                             {

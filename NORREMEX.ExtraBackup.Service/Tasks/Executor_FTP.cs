@@ -92,7 +92,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         if (ex.Message.Contains("code=530"))
                         {
                             OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.WrongLoginPassword, Type = Common.EventType.Error, Message = Constant.Error_WrongLoginPassword });
-                            throw new Exception("DONT_LOG_EXCEPTION");
+                            throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                         }
 
                         LogErrorAndWait(Task.Settings.Task_destinationFTPAddr, RetriesLeft - i);
@@ -145,13 +145,13 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                 if (retryGuess)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = Constant.Error_Connection });
-                    throw new Exception("DONT_LOG_EXCEPTION");
+                    throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                 }
 
                 if (uploadError)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = String.Format(Constant.Error_Upload, tmpZip) });
-                    throw new Exception("DONT_LOG_EXCEPTION");
+                    throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                 }
 
                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Copy_Completed, Message = Constant.Task_Copy_Upload_Complete });
@@ -258,7 +258,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                                 Task.Settings.Task_destinationFTPPass = RestoreWorker.NewPassword;
                             }
                             else
-                                throw new Exception("DONT_LOG_EXCEPTION");
+                                throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
 
                         }
                         else
@@ -291,13 +291,13 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                 if (retryGuess)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = Constant.Error_Connection });
-                    throw new Exception("DONT_LOG_EXCEPTION");
+                    throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                 }
 
                 if (uploadError)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = String.Format(Constant.Error_Upload, tmpZip) });
-                    throw new Exception("DONT_LOG_EXCEPTION");
+                    throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                 }
 
                 OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.Task_Copy_Completed, Message = string.Format(Constant.Task_Copy_Download_Complete, RestoreWorker.Backup_Current.ToString(), RestoreWorker.Backup_Count.ToString()) });
@@ -416,7 +416,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         {
                             OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.WrongLoginPassword, Type = Common.EventType.Error, Message = Constant.Error_WrongLoginPassword });
 
-                            throw new Exception("DONT_LOG_EXCEPTION");
+                            throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
                         }
 
                         LogErrorAndWait(Task.Settings.Task_destinationFTPAddr, RetriesLeft - i);

@@ -111,7 +111,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     SuccesFullProccesed = false;
                     // This marker message is rethrown unlogged and ends the loop; any other error
                     // is logged and the next archive is still tried.
-                    if (e.Message != "DONT_LOG_EXCEPTION")
+                    if (e.Message != ConstantsSystem.DONT_LOG_EXCEPTION)
                         OutPut.Write(new NotifyInfo() {TaskID = taskID,IsRestore = true, Event = EBEvents.RestoreAccesToBackup, Type = EventType.Exception 
                         , Message = string.Format(Translator.Constant.Error_Extract_Date_From_Backup, _backup.BackUpFileName, e.Message)
                         ,ExceptionDescription = e.StackTrace});

@@ -445,7 +445,7 @@ namespace WindowsFormsApplication1
             bool createdNew;
             // The mutex is only probed. createdNew is true when no other process holds it, and the
             // handle is closed at once so this process never keeps it.
-            Mutex testMutex = new Mutex(false, "NORREMEX ExtraBackup Interface", out createdNew);
+            Mutex testMutex = new Mutex(false, ConstantsSystem.MUTEX_INTERFACE, out createdNew);
             testMutex.Close();
             if (createdNew)
             {
