@@ -115,18 +115,17 @@ namespace NORREMEX.ExtraBackup.Common
             foreach (string path in lPath)
             {
                 //Launch a thread for each path
-                sch = new Thread(new ParameterizedThreadStart(GetFileSystemChange));
-                sch.Priority = ThreadPriority.Lowest;
+                Thread thread = new Thread(new ParameterizedThreadStart(GetFileSystemChange));
+                thread.Priority = ThreadPriority.Lowest;
                 // A watching thread does not keep the program running when it ends.
-                sch.IsBackground = true;
-                sch.Start(path);
+                thread.IsBackground = true;
+                thread.Start(path);
                 //Add the thread to the prototype record
-                r.TaskThreads.Add(sch);
+                r.TaskThreads.Add(thread);
             }
             //Enter a prototype record in the list
             Records.Add(r);
         }
-        static Thread sch = null;
         /// <summary>
         /// The prototype record in a list
         /// </summary>

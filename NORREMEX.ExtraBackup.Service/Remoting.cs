@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Serialization.Formatters;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting;
@@ -15,9 +14,6 @@ namespace NORREMEX.ExtraBackup.Service
         public static void OpenChannel()
         {
             Console.WriteLine("Starting server!!!");
-
-            BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
-            provider.TypeFilterLevel = TypeFilterLevel.Full;
 
             Common.Channels.RegisterChannel("ExtraBackupService");
             RemotingConfiguration.RegisterWellKnownServiceType(

@@ -165,10 +165,6 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             {
                 Task.Files = GetFilesToBackUp(Task.Files, Task.TaskID);
             }
-            else
-            {
-                Task.Files = Task.Files;
-            }
 
             OutPut.Write(new NotifyInfo()
             {
@@ -467,7 +463,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 {
                     try
                     {
-                        this.Task.Settings.SetBackUpSize((long)sizeZipped);
+                        this.Task.Settings.SetBackUpSize(sizeZipped);
                     }
                     catch { }
                     System.Globalization.NumberFormatInfo provider = new System.Globalization.NumberFormatInfo

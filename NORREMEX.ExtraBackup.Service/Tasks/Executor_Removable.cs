@@ -77,8 +77,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 // elsewhere.
                 if (targetDrive == string.Empty)
                 {
-                    var ex = new Exception(Translator.Constant.Removable_Disk_Not_Found);
-                    throw ex;
+                    throw new Exception(Translator.Constant.Removable_Disk_Not_Found);
                 }
                               
                 // Without a destination folder the archive goes to the root of the drive.

@@ -186,7 +186,7 @@ namespace WindowsFormsApplication1
             Int64 _TaskID = (Int64)e.Argument;
             Task t=new Task();
             t.Load(_TaskID);
-            System.Threading.Thread.Sleep((int)t.TimeWorkFileSystemWatcher*1000);
+            System.Threading.Thread.Sleep(t.TimeWorkFileSystemWatcher*1000);
             e.Result = _TaskID;
         }
 
