@@ -17,7 +17,7 @@ namespace NORREMEX.ExtraBackup.Common
 
 /// <summary>
 /// Decides whether a file name passes one name filter. Returns the negation of excludefile on a
-/// match and excludefile itself otherwise, so the meaning depends on the value includeFile left in
+/// match and excludefile itself otherwise, so the meaning depends on the value isExcluded left in
 /// that field.
 /// </summary>
 private bool fFile(string mynode,Filter filter)
@@ -225,7 +225,7 @@ private bool fSize(string mynode, Filter filter)
         /// filter while it is excluded. So a later include filter takes back a path that an
         /// earlier exclude filter dropped.
         /// </summary>
-        private bool includeFile(string f, Task task,bool isFile)
+        private bool isExcluded(string f, Task task,bool isFile)
         {
             excludefile = false;
             foreach (Filter filter in task.Filters)
@@ -288,14 +288,14 @@ private bool fSize(string mynode, Filter filter)
             {
                 if (Directory.Exists(path))
                 {
-                    if (includeFile(path, task,false) == false)
+                    if (isExcluded(path, task,false) == false)
                     {
-                        getFfromD(path, task);
+                        getFilesFromDirectory(path, task);
                     }
                 }
                 else
                 {
-                    if (includeFile(path, task,true) == false)
+                    if (isExcluded(path, task,true) == false)
                     {
                         try
                         {
@@ -323,14 +323,14 @@ private bool fSize(string mynode, Filter filter)
             {
                 if (Directory.Exists(path))
                 {
-                    if (includeFile(path, task,false) == false)
+                    if (isExcluded(path, task,false) == false)
                     {
                         if (!FileList.Contains(path)) FileList.Add(path);
                     }
                 }
                 else
                 {
-                    if (includeFile(path, task, true) == false)
+                    if (isExcluded(path, task, true) == false)
                     {
                         // For a kept file, only its parent folder is listed. Each folder is listed
                         // once.
@@ -348,11 +348,11 @@ private bool fSize(string mynode, Filter filter)
         /// Z podanej folderu Wyszukuje plliki Pasujace do warunkow zadania
         /// Dodaje znalezony plik do listy pliko do archiwizowania
         /// </summary>
-        private void getFfromD(string path, Task task)
+        private void getFilesFromDirectory(string path, Task task)
         {
             if(Directory.Exists(path))
             {
-                if (includeFile(path, task, false) == false)
+                if (isExcluded(path, task, false) == false)
                 {
                     try
                     {
@@ -360,7 +360,7 @@ private bool fSize(string mynode, Filter filter)
                         string[] array_file = Directory.GetFiles(path);
                         foreach (string file in array_file)
                         {
-                            if (includeFile(file, task, true) == false)
+                            if (isExcluded(file, task, true) == false)
                             {
                                 try
                                 {
@@ -375,7 +375,7 @@ private bool fSize(string mynode, Filter filter)
                         string[] array_dir = Directory.GetDirectories(path);
                         foreach (string path_f in array_dir)
                         {
-                            getFfromD(path_f, task);
+                            getFilesFromDirectory(path_f, task);
                         }
                     }
                     catch

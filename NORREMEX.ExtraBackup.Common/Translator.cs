@@ -25,28 +25,28 @@ namespace NORREMEX.ExtraBackup.Common
             Type objType = obj.GetType();
             List<string> NonTransElement = new List<string>();
             
-            IHaveNonTransList formClass2 = obj as IHaveNonTransList;
-            if (formClass2 != null)
-                NonTransElement = formClass2.NotTranslatableElements;
+            IHaveNonTransList nonTransList = obj as IHaveNonTransList;
+            if (nonTransList != null)
+                NonTransElement = nonTransList.NotTranslatableElements;
 
             string ElementName = objType.Name;
 
-            string s_former = ElementName + ".Text";
+            string titleKey = ElementName + ".Text";
             bool TransOk = false;
-            string s_latter = GetToken(s_former, out TransOk);
+            string text = GetToken(titleKey, out TransOk);
 
             if (TransOk)
             {
-                Form objRect = obj as Form;
-                if (objRect != null)
-                    objRect.Text = s_latter;
+                Form form = obj as Form;
+                if (form != null)
+                    form.Text = text;
             }
 
-            FieldInfo[] FildsAll = objType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            for (int i = 0; i < FildsAll.Length; i++)
+            FieldInfo[] fields = objType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            for (int i = 0; i < fields.Length; i++)
             {
-                FieldInfo FieldInform = FildsAll[i];
-                object value = FieldInform.GetValue(obj);
+                FieldInfo field = fields[i];
+                object value = field.GetValue(obj);
                 if (value == null)
                     continue;
                 Control control = value as Control;
@@ -56,43 +56,43 @@ namespace NORREMEX.ExtraBackup.Common
                         continue;
                 }
 
-                string s_baseV = ElementName + "." + FieldInform.Name;
+                string key = ElementName + "." + field.Name;
                 TransOk = false;
 
                 if (value.GetType() == typeof(string))
                 {
-                    object[] objs222 = FieldInform.GetCustomAttributes(typeof(TranslatableAttribute), true);
-                    if (objs222.GetUpperBound(0) == 0)
+                    object[] attributes = field.GetCustomAttributes(typeof(TranslatableAttribute), true);
+                    if (attributes.GetUpperBound(0) == 0)
                     {
-                        s_latter = GetToken(s_baseV, out TransOk);
+                        text = GetToken(key, out TransOk);
                         if (TransOk)
                         {
-                            FieldInform.SetValue(obj, s_latter);
+                            field.SetValue(obj, text);
                             continue;
                         }
                     }
                 }
 
                 TransOk = false;
-                s_latter = GetToken(s_baseV, out TransOk);
+                text = GetToken(key, out TransOk);
                 
                 if (TransOk)
-                    ApplyResource(FieldInform.GetValue(obj), s_latter);
+                    ApplyResource(field.GetValue(obj), text);
                 
             }
         }
 
-        private static string GetToken(string s1, out bool Find)
+        private static string GetToken(string key, out bool Find)
         {
-            if (Translations.ContainsKey(s1))
+            if (Translations.ContainsKey(key))
             {
                 Find = true;
-                return Translations[s1];
+                return Translations[key];
             }
             else
             {
                 Find = false;
-                return s1;
+                return key;
             }
         }
 
@@ -129,38 +129,38 @@ namespace NORREMEX.ExtraBackup.Common
         {
             List<string> NonTransElement = new List<string>();
 
-            IHaveNonTransList formClass2 = obj as IHaveNonTransList;
-            if (formClass2 != null)
-                NonTransElement = formClass2.NotTranslatableElements;
+            IHaveNonTransList nonTransList = obj as IHaveNonTransList;
+            if (nonTransList != null)
+                NonTransElement = nonTransList.NotTranslatableElements;
 
             Type objType = obj.GetType();
             string ElementName = objType.Name;
-            StringBuilder Transltead = new StringBuilder();
+            StringBuilder translated = new StringBuilder();
 
             object objSource = null;
 
-            Form objFormTitle = obj as Form;
-            if (objFormTitle != null)
+            Form form = obj as Form;
+            if (form != null)
             {
-                string a1 = ElementName + ".Text = " + objFormTitle.Text;
-                Transltead.AppendLine(a1);
-                objSource = objFormTitle;
+                string line = ElementName + ".Text = " + form.Text;
+                translated.AppendLine(line);
+                objSource = form;
             }
             
             if (objSource == null)
             {
-                UserControl objUserControl = obj as UserControl;
-                if (objUserControl != null)
-                    objSource = objUserControl;
+                UserControl userControl = obj as UserControl;
+                if (userControl != null)
+                    objSource = userControl;
             }
 
 
-            FieldInfo[] FildsAll = obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            for (int i = 0; i < FildsAll.Length; i++)
+            FieldInfo[] fields = obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            for (int i = 0; i < fields.Length; i++)
             {
-                FieldInfo FieldInform = FildsAll[i];
+                FieldInfo field = fields[i];
                 
-                object value = FieldInform.GetValue(obj);
+                object value = field.GetValue(obj);
                 
                 Control control = value as Control;
                 if (control != null)
@@ -171,75 +171,75 @@ namespace NORREMEX.ExtraBackup.Common
 
                 bool TransOk = false;
 
-                string s_baseV = ElementName + "." + FieldInform.Name;
-                string s_latter = null;
+                string key = ElementName + "." + field.Name;
+                string text = null;
 
-                if (FieldInform.FieldType == typeof(Label))
+                if (field.FieldType == typeof(Label))
                 {
                     TransOk = true;
-                    s_latter = ((Label)FieldInform.GetValue(objSource)).Text;
+                    text = ((Label)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(Button))
+                if (field.FieldType == typeof(Button))
                 {
                     TransOk = true;
-                    s_latter = ((Button)FieldInform.GetValue(objSource)).Text;
+                    text = ((Button)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(RadioButton))
+                if (field.FieldType == typeof(RadioButton))
                 {
                     TransOk = true;
-                    s_latter = ((RadioButton)FieldInform.GetValue(objSource)).Text;
+                    text = ((RadioButton)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(CheckBox))
+                if (field.FieldType == typeof(CheckBox))
                 {
                     TransOk = true;
-                    s_latter = ((CheckBox)FieldInform.GetValue(objSource)).Text;
+                    text = ((CheckBox)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(TabPage))
+                if (field.FieldType == typeof(TabPage))
                 {
                     TransOk = true;
-                    s_latter = ((TabPage)FieldInform.GetValue(objSource)).Text;
+                    text = ((TabPage)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(LinkLabel))
+                if (field.FieldType == typeof(LinkLabel))
                 {
                     TransOk = true;
-                    s_latter = ((LinkLabel)FieldInform.GetValue(objSource)).Text;
+                    text = ((LinkLabel)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(ToolStripButton))
+                if (field.FieldType == typeof(ToolStripButton))
                 {
                     TransOk = true;
-                    s_latter = ((ToolStripButton)FieldInform.GetValue(objSource)).Text;
+                    text = ((ToolStripButton)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(ToolStripMenuItem))
+                if (field.FieldType == typeof(ToolStripMenuItem))
                 {
                     TransOk = true;
-                    s_latter = ((ToolStripMenuItem)FieldInform.GetValue(objSource)).Text;
+                    text = ((ToolStripMenuItem)field.GetValue(objSource)).Text;
                 }
-                if (FieldInform.FieldType == typeof(string))
+                if (field.FieldType == typeof(string))
                 {
-                    object[] objs222 = FieldInform.GetCustomAttributes(typeof(TranslatableAttribute), true);
-                    if (objs222.GetUpperBound(0) == 0)
+                    object[] attributes = field.GetCustomAttributes(typeof(TranslatableAttribute), true);
+                    if (attributes.GetUpperBound(0) == 0)
                     {
                         TransOk = true;
-                        s_latter = (string)FieldInform.GetValue(obj);
+                        text = (string)field.GetValue(obj);
                     }
                 }
 
                 if (!TransOk)
                     continue;
 
-                if (s_latter == null)
-                    s_latter = "";
+                if (text == null)
+                    text = "";
 
-                string a1 = s_baseV + " = " + s_latter;
-                Transltead.AppendLine(a1);
+                string line = key + " = " + text;
+                translated.AppendLine(line);
             }
 
 
             try
             {
-                Transltead.AppendLine();
-                string s111 = @"c:\test\1.txt";
-                File.AppendAllText(s111, Transltead.ToString(), Encoding.UTF8);
+                translated.AppendLine();
+                string path = @"c:\test\1.txt";
+                File.AppendAllText(path, translated.ToString(), Encoding.UTF8);
             }
             catch
             {
@@ -251,26 +251,26 @@ namespace NORREMEX.ExtraBackup.Common
         {
             Dictionary<string, string> NewTranslations = new Dictionary<string, string>();
 
-            string NameFile = Settings.pLanguage;
+            string language = Settings.pLanguage;
 
-            if (NameFile == Constant.Settings_LNGDef)
+            if (language == Constant.Settings_LNGDef)
                 return;
 
-            string FilePatch = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NameFile + ".lng");
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, language + ".lng");
 
-            if (!File.Exists(FilePatch))
+            if (!File.Exists(filePath))
                 return;
 
-            string[] Strings1 = File.ReadAllLines(FilePatch, Encoding.Default);
+            string[] lines = File.ReadAllLines(filePath, Encoding.Default);
 
-            foreach (string s1 in Strings1)
+            foreach (string line in lines)
             {
                 try
                 {
-                    if (!s1.Trim().StartsWith("["))
+                    if (!line.Trim().StartsWith("["))
                     {
-                        string[] s2 = s1.Split(new char[] { '=' }, 2);
-                        NewTranslations[s2[0].Trim()] = s2[1].Trim();
+                        string[] parts = line.Split(new char[] { '=' }, 2);
+                        NewTranslations[parts[0].Trim()] = parts[1].Trim();
                     }
                 }
                 catch

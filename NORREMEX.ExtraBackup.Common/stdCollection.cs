@@ -454,12 +454,12 @@ namespace NORREMEX.ExtraBackup.Common {
 
 			Dictionary<string, List<string>> usbDictionary = new Dictionary<string, List<string>>();
 
-			foreach( ManagementObject @object in
+			foreach( ManagementObject disk in
 				new ManagementObjectSearcher( "select * from Win32_DiskDrive where InterfaceType='USB'" ).Get() ) {
 
 				foreach( ManagementObject partition in
 					new
-						ManagementObjectSearcher( "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + @object[ "DeviceID" ] +
+						ManagementObjectSearcher( "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk[ "DeviceID" ] +
 												  "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition" ).Get() ) {
 					foreach( ManagementObject logicalDisk in
 						new
@@ -471,7 +471,7 @@ namespace NORREMEX.ExtraBackup.Common {
 						// Name of a logical disk is like "E:"; only the letter is kept.
 						myDiskInfo.Letter = logicalDisk[ "Name" ].ToString()[ 0 ].ToString();
 
-						foreach( PropertyData data in @object.Properties ) {
+						foreach( PropertyData data in disk.Properties ) {
 							if( data.Name == "PNPDeviceID" ) {
 								myDiskInfo.PnpDeviceID.Add( data.Value.ToString() );
 							}
