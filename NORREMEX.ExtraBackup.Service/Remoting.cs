@@ -31,13 +31,13 @@ namespace NORREMEX.ExtraBackup.Service
             // A second call in the same process uses the channel the first one registered.
             if (ChannelServices.GetChannel(ipcChannel.ChannelName) == null)
                 ChannelServices.RegisterChannel(ipcChannel, false);
-            ExtraBackUpService remoteHelloWorld =
+            ExtraBackUpService service =
             (ExtraBackUpService)Activator.GetObject(
 // Type of object to create.
                 typeof(NORREMEX.ExtraBackup.Service.ExtraBackUpService),
             "ipc://ExtraBackupService/ExtraBackupService");
 
-            remoteHelloWorld.ExecuteTask(taskID);
+            service.ExecuteTask(taskID);
 
         }
     }

@@ -102,26 +102,26 @@ namespace NORREMEX.ExtraBackup.Service
                             currentBytesInFile = e.BytesTransferred;
 
 
-                        double sovern_done = (double)(currentBytes + currentBytesInFile) / (double)allSize * 100;
+                        double percentDone = (double)(currentBytes + currentBytesInFile) / (double)allSize * 100;
 
-                        if (sovern_done == 100)
+                        if (percentDone == 100)
                             hundredSend = true;
 
                         // Sends an update only after more than one point of progress, so the
                         // remote client is not flooded; from 10.5 percent the next message comes
                         // above 11.5.
-                        if (sovern_done - lastproc > 1)
+                        if (percentDone - lastproc > 1)
                         {
                             OutPut.Write(new NotifyInfo()
                             {
                                 TaskID = TaskID,
                                 Event = EBEvents.Task_Zipping_Progress,
                                 Type = EventType.Positive,
-                                Message = string.Format(Translator.Constant.Task_Zipping_Progress, sovern_done.ToString("0.00")),
-                                StateComplited = sovern_done
+                                Message = string.Format(Translator.Constant.Task_Zipping_Progress, percentDone.ToString("0.00")),
+                                StateComplited = percentDone
                             });
 
-                            lastproc = sovern_done;
+                            lastproc = percentDone;
                         }
                     };
 
@@ -181,12 +181,12 @@ namespace NORREMEX.ExtraBackup.Service
                         if (e.EventType == ZipProgressEventType.Extracting_EntryBytesWritten)                        
                             RestoreWorker.currentBytesInFile = e.BytesTransferred;
 
-                        double sovern_done = (double)(RestoreWorker.currentBytes + RestoreWorker.currentBytesInFile) / (double)allSize * 100;
+                        double percentDone = (double)(RestoreWorker.currentBytes + RestoreWorker.currentBytesInFile) / (double)allSize * 100;
 
-                        if (sovern_done == 100)
+                        if (percentDone == 100)
                             hundredSend = true;
 
-                        if (sovern_done - lastproc > 1)
+                        if (percentDone - lastproc > 1)
                         {
                             OutPut.Write(new NotifyInfo()
                             {
@@ -194,11 +194,11 @@ namespace NORREMEX.ExtraBackup.Service
                                 IsRestore = true,
                                 Event = EBEvents.Task_Unzipping_Progress,
                                 Type = EventType.Positive,
-                                Message = string.Format(Translator.Constant.Task_Unzipping_Progress, sovern_done.ToString("0.00")),
-                                StateComplited = sovern_done
+                                Message = string.Format(Translator.Constant.Task_Unzipping_Progress, percentDone.ToString("0.00")),
+                                StateComplited = percentDone
                             });
 
-                            lastproc = sovern_done;
+                            lastproc = percentDone;
                         }
                     };
 

@@ -334,7 +334,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             List<FileData> fileNames = new List<FileData>();
 
 
-            decimal prpgressObserved = 0;
+            decimal progressObserved = 0;
             decimal curProgress = 0;
             int fileObserved = 0;
 
@@ -347,7 +347,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                 // progress moves more than one point past the last reported value, which caps
                 // output at roughly 100 messages.
                 curProgress = (decimal)fileObserved / (decimal)files.Count * 100.0M;
-                if (prpgressObserved + 1 < curProgress)
+                if (progressObserved + 1 < curProgress)
                 {
                     var inf = new NotifyInfo()
                     {
@@ -360,7 +360,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     };
 
                     OutPut.Write(inf);
-                    prpgressObserved = curProgress;
+                    progressObserved = curProgress;
                 }
 
                 long? lastWriteTime = DB_Files.GetLastWriteTime(file.Name, Task.TaskID, backupFileIDs);
@@ -579,13 +579,13 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     {
                         case NotFoundWaitStatus.Waiting:
                             System.Threading.Thread.Sleep(100);
-                            bool tocreate;
+                            bool createdNew;
                             // The interface process holds this named mutex; if it can be created
                             // here, no interface is running to answer the prompt, so the restore
                             // is cancelled instead of waiting forever.
-                            System.Threading.Mutex mutex = new System.Threading.Mutex(false, ConstantsSystem.MUTEX_INTERFACE, out tocreate);
+                            System.Threading.Mutex mutex = new System.Threading.Mutex(false, ConstantsSystem.MUTEX_INTERFACE, out createdNew);
                             mutex.Close();
-                            if (tocreate)
+                            if (createdNew)
                             {
                                 FileNotFoundStatus = NotFoundWaitStatus.Cancel;
                                 return false;
@@ -634,7 +634,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                         }
                     }
 
-                    bool debug_doNotWrite = false;
+                    bool writeOnce = false;
                     bool writeAfterSkipAll = false;
 
                     if (UnzipStatus == UnZipWaitStatus.Waiting 
@@ -684,7 +684,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                                 // A missing target is written once in CanWrite mode and then
                                 // switched back to Waiting, so the next existing file still
                                 // prompts.
-                                debug_doNotWrite = true;
+                                writeOnce = true;
                                 UnzipStatus = UnZipWaitStatus.CanWrite;
                             }
                         }
@@ -737,10 +737,10 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                         else if (UnzipStatus == UnZipWaitStatus.CanWrite)
                         {
                             Zipper.UnZipFiles(toUnzip, file.FileName, pathTo, this.Task.Settings.TaskCompressPassword, Task.TaskID);
-                            if (debug_doNotWrite)
+                            if (writeOnce)
                             {
                                 UnzipStatus = UnZipWaitStatus.Waiting;
-                                debug_doNotWrite = false;
+                                writeOnce = false;
                             }
                         }
                     }
@@ -749,7 +749,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                         // The rename target applies to one file only and is cleared after every
                         // entry, whatever path was taken.
                         newZipfileName = "";
-                        debug_doNotWrite = false;
+                        writeOnce = false;
                         writeAfterSkipAll = false;
                     }
                 }

@@ -32,7 +32,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                 Task.BackUpFileName = curFileName;
 
                 int RetriesLeft = Task.Settings.Task_destinationFTPAdvProxiNumberConnect;
-                bool retryGuess = true;
+                bool notConnected = true;
                 bool uploadError = true;
                 bool fileupload = false;
                 for (int i = 0; i < RetriesLeft; i++)
@@ -45,7 +45,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
 
                         using (ftp = PrepareFtpClient())
                         {
-                            retryGuess = false;
+                            notConnected = false;
 
                             long allSize = zipSize;
                             bool hundredSend = false;
@@ -121,7 +121,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         } 
 
 
-                        if (retryGuess)
+                        if (notConnected)
                             LogErrorAndWait(Task.Settings.Task_destinationFTPAddr, RetriesLeft - i);
                         else
                         {
@@ -142,7 +142,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     }
                 }
 
-                if (retryGuess)
+                if (notConnected)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = Constant.Error_Connection });
                     throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
@@ -177,7 +177,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                 string SourceFile = Task.SettingsRestore.ZipFileName;
 
                 int RetriesLeft = Task.Settings.Task_destinationFTPAdvProxiNumberConnect;
-                bool retryGuess = true;
+                bool notConnected = true;
                 bool uploadError = true;
 
                 for (int i = 0; i < RetriesLeft; i++)
@@ -189,7 +189,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                      
                         using (ftp = PrepareFtpClient())
                         {
-                            retryGuess = false;
+                            notConnected = false;
 
                             long allSize = 0;
                             bool hundredSend = false;
@@ -269,7 +269,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         if (ex is ThreadAbortException)
                             return false;
 
-                        if (retryGuess)
+                        if (notConnected)
                             LogErrorAndWait(Task.Settings.Task_destinationFTPAddr, RetriesLeft - i);
                         else
                         {
@@ -288,7 +288,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                     }
                 }
 
-                if (retryGuess)
+                if (notConnected)
                 {
                     OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, IsRestore = true, Event = Common.EBEvents.ConnectFail, Type = Common.EventType.Error, Message = Constant.Error_Connection });
                     throw new Exception(ConstantsSystem.DONT_LOG_EXCEPTION);
@@ -375,7 +375,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
 
                 
                 int RetriesLeft = Task.Settings.Task_destinationFTPAdvProxiNumberConnect;
-                bool retryGuess = true;
+                bool notConnected = true;
                 bool uploadError = false;
                 for (int i = 0; i < RetriesLeft; i++)
                 {
@@ -385,7 +385,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         OutPut.Write(new NotifyInfo() { TaskID = Task.TaskID, Event = Common.EBEvents.Task_Try_Connection_Established, Message = Constant.Connection_Try_Establish });
                         using (ftp = PrepareFtpClient())
                         {
-                            retryGuess = false;
+                            notConnected = false;
 
                             if (!String.IsNullOrEmpty(Task.Settings.Task_destinationFTPPath) && !ftp.DirectoryExists(Task.Settings.Task_destinationFTPPath))
                             {
@@ -443,7 +443,7 @@ namespace  NORREMEX.ExtraBackup.Service.Tasks
                         }
 
 
-                        if (retryGuess)
+                        if (notConnected)
                             LogErrorAndWait(Task.Settings.Task_destinationFTPAddr, RetriesLeft - i);
                         else
                         {

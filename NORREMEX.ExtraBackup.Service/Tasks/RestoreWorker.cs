@@ -41,9 +41,9 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             Dictionary<DB_BackUpFiles.BackUpInfo, List<DB_Files.FileInfo>> BackUpFiles = new Dictionary<DB_BackUpFiles.BackUpInfo, List<DB_Files.FileInfo>>();
             // Files missing from the catalogue, or whose backup record cannot be found, are
             // skipped without being reported.
-            foreach (long _file in _options.FilesToRestore)
+            foreach (long fileID in _options.FilesToRestore)
             {
-                DB_Files.FileInfo fileInfo = DB_Files.GetFileInfo(_file);
+                DB_Files.FileInfo fileInfo = DB_Files.GetFileInfo(fileID);
                 if (fileInfo != null)
                 {
                     // BackUpInfo keys are found by BackUpFileID and not by reference, so two files
@@ -82,20 +82,20 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
             // is published before extraction so progress has a denominator.
             FilesizeTotal = totalBytes;
             Backup_Count = BackUpFiles.Keys.Count;
-            foreach (DB_BackUpFiles.BackUpInfo _backup in BackUpFiles.Keys)
+            foreach (DB_BackUpFiles.BackUpInfo backup in BackUpFiles.Keys)
             {
                 try
                 {
                     // Counted before work starts, so a failing archive still advances the "current
                     // of count" display.
                     Backup_Current++;
-                    Task task = Task.DeSerialize(_backup.BackUpFileSettings, _backup.TaskID);
+                    Task task = Task.DeSerialize(backup.BackUpFileSettings, backup.TaskID);
                     TaskWork worker = TaskWork.CreateInstance(task, taskID);
-                    worker.BackUpFileName = _backup.BackUpFileName;
+                    worker.BackUpFileName = backup.BackUpFileName;
                     TaskRestore restoreSettings = new TaskRestore();
-                    restoreSettings.ZipFileName = _backup.BackUpFileName;
+                    restoreSettings.ZipFileName = backup.BackUpFileName;
                     restoreSettings.OverWrite = _options.OverwriteExisting;
-                    FillDirectoriesForFiles(restoreSettings.FilesToUnzip, BackUpFiles[_backup]);
+                    FillDirectoriesForFiles(restoreSettings.FilesToUnzip, BackUpFiles[backup]);
                     worker.SettingsRestore = restoreSettings;
                     ExecutorBase executor = ExecutorBase.GetExecutor(worker);
                     bool executed = executor.Restore();
@@ -113,7 +113,7 @@ namespace NORREMEX.ExtraBackup.Service.Tasks
                     // is logged and the next archive is still tried.
                     if (e.Message != ConstantsSystem.DONT_LOG_EXCEPTION)
                         OutPut.Write(new NotifyInfo() {TaskID = taskID,IsRestore = true, Event = EBEvents.RestoreAccesToBackup, Type = EventType.Exception 
-                        , Message = string.Format(Translator.Constant.Error_Extract_Date_From_Backup, _backup.BackUpFileName, e.Message)
+                        , Message = string.Format(Translator.Constant.Error_Extract_Date_From_Backup, backup.BackUpFileName, e.Message)
                         ,ExceptionDescription = e.StackTrace});
                     else throw e;
                 }

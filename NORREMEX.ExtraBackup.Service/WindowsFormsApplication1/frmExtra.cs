@@ -55,7 +55,7 @@ namespace WindowsFormsApplication1
         /// On a miss this returns a fresh instance whose TaskID is 0. Callers treat TaskID 0 as
         /// "not cached yet".
         /// </summary>
-        private WatherTask isCashable(long TaskID)
+        private WatherTask FindCached(long TaskID)
         {
             foreach (WatherTask item in watherTasks)
             {
@@ -69,27 +69,27 @@ namespace WindowsFormsApplication1
         void FileSystemWorker_FileSystemChange(object sender, EventArgs e)
         {
             FileSystemEventArgs args = e as FileSystemEventArgs;
-            var _changedTasks = TaskService.GetFileSystemWatcherTasks();
+            var tasks = TaskService.GetFileSystemWatcherTasks();
             if (args != null)
                 lock (TaskIDs)
-                foreach (Task item in _changedTasks)
+                foreach (Task item in tasks)
                     if (!TaskIDs.Contains(item.ID))
                     {
-                        bool _flag = true;
+                        bool matches = true;
 
                         if (!item.CheckFileSystemWatcher)
-                            _flag = false;
+                            matches = false;
 
                         if (item.TaskSourceList.Trim()=="")
-                            _flag = false;
+                            matches = false;
                         else
                         {
-                            _flag = false;
+                            matches = false;
 
                             List<string> sourcesFiles=new List<string>();
 
-                            WatherTask tc=isCashable(item.ID);
-                            if (tc.TaskID == 0)
+                            WatherTask cached=FindCached(item.ID);
+                            if (cached.TaskID == 0)
                             {                                
                                 WatherTask dTask=new WatherTask();
                                 dTask.TaskID = item.ID;
@@ -104,46 +104,46 @@ namespace WindowsFormsApplication1
                             { 
                                 // Only a change in the source list text reloads files and filters.
                                 // Otherwise the cached file list is reused as is.
-                                if(tc.Sources!=item.TaskSourceList)
+                                if(cached.Sources!=item.TaskSourceList)
                                 {
-                                    tc.sourcesFiles = item.GetFiles();
-                                    tc.Sources = item.TaskSourceList;
-                                    tc.filters = item.Filters;
+                                    cached.sourcesFiles = item.GetFiles();
+                                    cached.Sources = item.TaskSourceList;
+                                    cached.filters = item.Filters;
 
-                                    sourcesFiles = tc.sourcesFiles;
+                                    sourcesFiles = cached.sourcesFiles;
                                 }
                                 else
-                                    sourcesFiles = tc.sourcesFiles;
+                                    sourcesFiles = cached.sourcesFiles;
                             }
 
 
-                            foreach (string source1 in sourcesFiles)
+                            foreach (string source in sourcesFiles)
                             {
                                 // Matching is by substring on lowercased paths that end in a
                                 // separator, so changes in subfolders also match but a sibling
                                 // folder such as C:\Data2 does not. For example, source
                                 // C:\Data\a.txt gives "c:\data\", which is contained in
                                 // "c:\data\sub\" for a change to C:\Data\Sub\b.txt.
-                                string key1 = new System.IO.FileInfo(source1).DirectoryName.ToLower().TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
-                                string key2 = args.FullPath.ToLower();
+                                string sourceFolder = new System.IO.FileInfo(source).DirectoryName.ToLower().TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+                                string changedPath = args.FullPath.ToLower();
 
                                 // For an existing file, only its folder is compared. A deleted
                                 // path or a folder is compared by its full path.
                                 if (System.IO.File.Exists(args.FullPath))
                                 {
                                     if (
-                                        (new System.IO.FileInfo(key2).DirectoryName + System.IO.Path.DirectorySeparatorChar).Contains(key1)
+                                        (new System.IO.FileInfo(changedPath).DirectoryName + System.IO.Path.DirectorySeparatorChar).Contains(sourceFolder)
                                        )
                                     {
-                                        _flag = true;
+                                        matches = true;
                                         break;
                                     }
                                 }
                                 else
                                 {
-                                    if ((key2 + System.IO.Path.DirectorySeparatorChar).Contains(key1))
+                                    if ((changedPath + System.IO.Path.DirectorySeparatorChar).Contains(sourceFolder))
                                     {
-                                        _flag = true;
+                                        matches = true;
                                         break;
                                     }
                                 }
@@ -151,9 +151,9 @@ namespace WindowsFormsApplication1
                         }
 
                         if (TaskIDs.Contains(item.ID))
-                            _flag = false;
+                            matches = false;
 
-                        if (_flag)
+                        if (matches)
                         {
                             // The ID is added before the worker starts, so events arriving during
                             // the delay do not queue a second start.
@@ -168,13 +168,13 @@ namespace WindowsFormsApplication1
 
         void w_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Int64 _TaskID = (Int64)e.Result;
-           OutPut.Write(new NotifyInfo() {DateCreated=DateTime.Now, Event=EBEvents.Task_Triggered, IsRestore=false,TaskID=_TaskID, Type=EventType.Information, Message=Translator.Constant.FileSystemWatcher_Changed});
-            Worker.AddTask(_TaskID);
+            Int64 taskID = (Int64)e.Result;
+           OutPut.Write(new NotifyInfo() {DateCreated=DateTime.Now, Event=EBEvents.Task_Triggered, IsRestore=false,TaskID=taskID, Type=EventType.Information, Message=Translator.Constant.FileSystemWatcher_Changed});
+            Worker.AddTask(taskID);
             // The ID is removed only after the task is queued, so the next change can trigger it
             // again.
             lock (TaskIDs)
-                TaskIDs.Remove(_TaskID);
+                TaskIDs.Remove(taskID);
         }
 
         /// <summary>
@@ -183,11 +183,11 @@ namespace WindowsFormsApplication1
         /// </summary>
         void w_DoWork(object sender, DoWorkEventArgs e)
         {
-            Int64 _TaskID = (Int64)e.Argument;
+            Int64 taskID = (Int64)e.Argument;
             Task t=new Task();
-            t.Load(_TaskID);
+            t.Load(taskID);
             System.Threading.Thread.Sleep(t.TimeWorkFileSystemWatcher*1000);
-            e.Result = _TaskID;
+            e.Result = taskID;
         }
 
         /// <summary>
@@ -198,22 +198,22 @@ namespace WindowsFormsApplication1
         void USBWorker_DriveInserted(object sender, EventArgs e)
         {
             USBWorker.MyDiskInfo info = sender as USBWorker.MyDiskInfo;
-            var _tasks = TaskService.GetRemovableTasks();
+            var tasks = TaskService.GetRemovableTasks();
             if (info != null)
             {
-                foreach (var item in _tasks)
+                foreach (var item in tasks)
                 {
-                    bool _flag = true;
+                    bool matches = true;
                     if (item.DR_VolumeLetter != string.Empty && item.DR_VolumeLetter != info.Letter)
-                        _flag = false;
+                        matches = false;
 
                     if (item.DR_VolumeLabel != string.Empty && item.DR_VolumeLabel != info.Label)
-                        _flag = false;
+                        matches = false;
 
                     if (item.DR_VolumeSN != string.Empty && item.DR_VolumeSN != info.SerialNumber)
-                        _flag = false;
+                        matches = false;
 
-                    if (_flag)
+                    if (matches)
                     {
                         OutPut.Write(new NotifyInfo() { DateCreated = DateTime.Now, Event = EBEvents.Task_Triggered, IsRestore = false, TaskID = item.ID, Type = EventType.Information, Message = Translator.Constant.Smart_USB_Task });
                         Worker.AddTask(item.ID);
@@ -250,12 +250,12 @@ namespace WindowsFormsApplication1
                 }
                 if (info.StateComplited != 0)
                 {
-                    string _text="ExtraBackup: "+info.Message;
+                    string text="ExtraBackup: "+info.Message;
                     // NotifyIcon.Text is limited to 63 characters. Longer text is cut to 47
                     // characters plus "...", giving 50 in total.
-                    if (_text.Length > 50)
-                        _text = _text.Substring(0, 47)+"...";
-                    notifyEB.Text = _text;
+                    if (text.Length > 50)
+                        text = text.Substring(0, 47)+"...";
+                    notifyEB.Text = text;
                 }
                 // Completion is checked after the progress text is set, so the tooltip ends as
                 // plain "ExtraBackup".
@@ -270,32 +270,32 @@ namespace WindowsFormsApplication1
                 {
                     // Settings are reloaded for every message, so edited alert settings apply
                     // without a restart.
-                    AlertSettings _alerts = new AlertSettings();
-                    _alerts.LoadSettings();
+                    AlertSettings alerts = new AlertSettings();
+                    alerts.LoadSettings();
 
-                    AlertEventSetting AES = _alerts.GetEventSetting(info);
-                    if (AES != null)
+                    AlertEventSetting alert = alerts.GetEventSetting(info);
+                    if (alert != null)
                     {
-                        ToolTipIcon _tt;
+                        ToolTipIcon icon;
                         switch (info.Type)
                         {
                             case EventType.Error:
-                                _tt = ToolTipIcon.Error;
+                                icon = ToolTipIcon.Error;
                                 break;
                             case EventType.Warnings:
-                                _tt = ToolTipIcon.Warning;
+                                icon = ToolTipIcon.Warning;
                                 break;
                             default:
-                                _tt = ToolTipIcon.Info;
+                                icon = ToolTipIcon.Info;
                                 break;
                         }
                         //balloom
-                        if (AES.ShowBalloon)
-                            notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, _tt);
+                        if (alert.ShowBalloon)
+                            notifyEB.ShowBalloonTip(2000, "ExtraBackup", info.Message, icon);
 
 
                         //sound
-                        if (AES.PlaySound && AES.FilePath != string.Empty)
+                        if (alert.PlaySound && alert.FilePath != string.Empty)
                             try
                             {
                                 // Log messages may arrive from worker threads. The player is
@@ -304,18 +304,18 @@ namespace WindowsFormsApplication1
                                     this.Invoke((MethodInvoker)delegate
                                     {
                                         MySoundPlayer.Close();
-                                        MySoundPlayer.Open(AES.FilePath);
+                                        MySoundPlayer.Open(alert.FilePath);
                                         MySoundPlayer.Play();
                                     });
                                 else
                                 {
                                     MySoundPlayer.Close();
-                                    MySoundPlayer.Open(AES.FilePath);
+                                    MySoundPlayer.Open(alert.FilePath);
                                     MySoundPlayer.Play();
                                 }
                             }
                             catch { }
-                        if (AES.SendEmail)
+                        if (alert.SendEmail)
                             try
                             {
                                 {
